@@ -1,0 +1,243 @@
+// Stand-in for the invoicing server's transactions (ClientBus C001 … C049): one method per
+// transaction id, each computing its reply from the tax device's state and the request.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml;
+
+namespace KpServer
+{
+    /// <summary>
+    /// A reply: &lt;kpserver id=".."&gt;&lt;errorinfo&gt;&lt;Code/&gt;&lt;Msg/&gt;&lt;/errorinfo&gt;&lt;ReturnData&gt;…&lt;/ReturnData&gt;&lt;/kpserver&gt;,
+    /// elements only, no whitespace.
+    /// </summary>
+    public class Reply
+    {
+        public const string Success = "0000";
+        public readonly XmlDocument Document = new XmlDocument();
+        public readonly XmlElement ReturnData;
+        private readonly XmlElement _errorinfo;
+
+        public Reply(string id, string code = Success, string message = "")
+        {
+            XmlElement root = Document.CreateElement("kpserver");
+            root.SetAttribute("id", id);
+            Document.AppendChild(root);
+            _errorinfo = Document.CreateElement("errorinfo");
+            root.AppendChild(_errorinfo);
+            Add("Code", code, _errorinfo);
+            if (message.Length > 0)
+            {
+                Add("Msg", message, _errorinfo);
+            }
+            ReturnData = Document.CreateElement("ReturnData");
+            root.AppendChild(ReturnData);
+        }
+
+        /// <summary>Appends &lt;name&gt;value&lt;/name&gt; to ReturnData, or to the given parent.</summary>
+        public XmlElement Add(string name, string value, XmlElement parent = null)
+        {
+            XmlElement element = Document.CreateElement(name);
+            element.InnerText = value ?? "";
+            (parent ?? ReturnData).AppendChild(element);
+            return element;
+        }
+
+        public byte[] ToBytes(Encoding encoding)
+        {
+            return encoding.GetBytes(Document.OuterXml);
+        }
+    }
+
+    public class Transactions
+    {
+        // Error codes in the "KPS_<number>" form that TaxCardTool.GetReturnErrCode reads.
+        public const string UnknownTaxpayer = "KPS_10001";
+        public const string WrongMachine = "KPS_10002";
+        public const string UnknownTransaction = "KPS_10003";
+
+        private readonly Device _device;
+
+        public Transactions(Device device)
+        {
+            _device = device;
+        }
+
+        /// <summary>C001, C036, C037 and C038 are read by the client as UTF-8, the rest as GBK.</summary>
+        public static Encoding ReplyEncoding(string id)
+        {
+            switch (id)
+            {
+                case "C001":
+                case "C036":
+                case "C037":
+                case "C038":
+                    return Encoding.UTF8;
+                default:
+                    return Encoding.GetEncoding("GBK");
+            }
+        }
+
+        public Reply Handle(string id, Dictionary<string, string> input)
+        {
+            string taxCode;
+            input.TryGetValue("Nsrsbh", out taxCode);
+            if (taxCode != _device.TaxCode)
+            {
+                return new Reply(id, UnknownTaxpayer, "Nsrsbh " + taxCode + " is not the taxpayer of this device");
+            }
+            switch (id)
+            {
+                case "C001": return C001(id, input);
+                case "C002": return C002(id, input);
+                case "C006": return C006(id, input);
+                case "C010": return C010(id, input);
+                case "C019": return C019(id, input);
+                case "C003":
+                case "C004":
+                case "C005":
+                case "C007":
+                case "C008":
+                case "C009":
+                case "C011":
+                case "C012":
+                case "C013":
+                case "C014":
+                case "C015":
+                case "C016":
+                case "C017":
+                case "C018":
+                case "C020":
+                case "C021":
+                case "C022":
+                case "C023":
+                case "C024":
+                case "C025":
+                case "C026":
+                case "C027":
+                case "C028":
+                case "C029":
+                case "C030":
+                case "C031":
+                case "C032":
+                case "C033":
+                case "C035":
+                case "C036":
+                case "C037":
+                case "C038":
+                case "C039":
+                case "C040":
+                case "C041":
+                case "C042":
+                case "C043":
+                case "C044":
+                case "C047":
+                case "C048":
+                case "C049":
+                    return new Reply(id);
+                default:
+                    return new Reply(id, UnknownTransaction, "Unknown transaction " + id);
+            }
+        }
+
+        /// <summary>Login: the device's open block (DataBuf), its state (StateBuf) and company data.</summary>
+        private Reply C001(string id, Dictionary<string, string> input)
+        {
+            if (input["Kpjh"] != _device.Machine.ToString() || input["Zdh"] != _device.Terminal.ToString())
+            {
+                return new Reply(id, WrongMachine, "Machine " + input["Kpjh"] + " terminal " + input["Zdh"] + " is not registered on this device");
+            }
+            _device.LoginCount++;
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", Convert.ToBase64String(DeviceBuffers.BuildDataBuf(_device)));
+            reply.Add("StateBuf", Convert.ToBase64String(DeviceBuffers.BuildStateBuf(_device)));
+            reply.Add("Status", _device.Machine + "_" + _device.Terminal + "_" + _device.LoginCount);
+            reply.Add("CertPwd", _device.CertPassword);
+            reply.Add("Yssh", _device.CompressCode);
+            reply.Add("Hxsh", Convert.ToBase64String(_device.HashTaxCode()));
+            reply.Add("DevVerison", _device.DriverVersion);
+            reply.Add("IsLargeInvDetail", _device.IsLargeInvDetail ? "1" : "0");
+            reply.Add("Qydz", Convert.ToBase64String(Encoding.UTF8.GetBytes(_device.Address)));
+            reply.Add("Qyyhzh", Convert.ToBase64String(Encoding.UTF8.GetBytes(_device.BankAccount)));
+            reply.Add("Qydh", Convert.ToBase64String(Encoding.UTF8.GetBytes(_device.Telephone)));
+            if (_device.OldTaxCode.Length > 0)
+            {
+                reply.Add("OldTaxCode", _device.OldTaxCode);
+            }
+            if (_device.ExtendParams.Count > 0)
+            {
+                XmlDocument data = new XmlDocument();
+                XmlElement root = data.CreateElement("Data");
+                data.AppendChild(root);
+                foreach (KeyValuePair<string, string> param in _device.ExtendParams)
+                {
+                    root.AppendChild(data.CreateElement(param.Key)).InnerText = param.Value;
+                }
+                reply.Add("ExtendParams", Convert.ToBase64String(Encoding.UTF8.GetBytes(data.OuterXml)));
+            }
+            // Per kind: the month of its last report and its report period.
+            XmlElement upload = reply.Add("UploadFlag", null);
+            foreach (KindInfo kind in _device.Kinds)
+            {
+                XmlElement group = reply.Add("Item", null, upload);
+                reply.Add("Fpzl", kind.Code.ToString(), group);
+                reply.Add("Year", kind.LastRepDate.Year.ToString(), group);
+                reply.Add("Month", kind.LastRepDate.Month.ToString(), group);
+                reply.Add("Period", kind.Period.ToString(), group);
+            }
+            return reply;
+        }
+
+        /// <summary>The device's registration: taxpayer, company, machine, terminal, clock.</summary>
+        private Reply C002(string id, Dictionary<string, string> input)
+        {
+            Reply reply = new Reply(id);
+            reply.Add("Nsrsbh", _device.TaxCode);
+            reply.Add("Qymc", _device.CompanyName);
+            reply.Add("Kpjh", _device.Machine.ToString());
+            reply.Add("Zdh", _device.Terminal.ToString());
+            reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss"));
+            return reply;
+        }
+
+        /// <summary>
+        /// Invoices issued in Year/Month, numbered from 1 in date order, from StartIndex to
+        /// EndIndex (0 or empty = no bound); one Fpxx element per invoice.
+        /// </summary>
+        private Reply C006(string id, Dictionary<string, string> input)
+        {
+            int year = int.Parse(input["Year"]);
+            int month = int.Parse(input["Month"]);
+            int start, end;
+            int.TryParse(input["StartIndex"], out start);
+            int.TryParse(input["EndIndex"], out end);
+            List<InvoiceRecord> invoices = _device.Invoices.FindAll(inv => inv.Date.Year == year && inv.Date.Month == month);
+            invoices.Sort((a, b) => a.Date.CompareTo(b.Date));
+            Reply reply = new Reply(id);
+            for (int index = 1; index <= invoices.Count; index++)
+            {
+                if ((start <= 0 || index >= start) && (end <= 0 || index <= end))
+                {
+                    reply.Add("Fpxx", invoices[index - 1].ToString());
+                }
+            }
+            return reply;
+        }
+
+        /// <summary>The device clock.</summary>
+        private Reply C010(string id, Dictionary<string, string> input)
+        {
+            Reply reply = new Reply(id);
+            reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss"));
+            return reply;
+        }
+
+        /// <summary>The 9-byte hashed tax code, Base64.</summary>
+        private Reply C019(string id, Dictionary<string, string> input)
+        {
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", Convert.ToBase64String(_device.HashTaxCode()));
+            return reply;
+        }
+    }
+}
