@@ -49,7 +49,7 @@ namespace KpServer
 
         public override string ToString()
         {
-            return string.Join("|", Kind.ToString(), TypeCode, Number, Date.ToString("yyyy-MM-dd HH:mm:ss"),
+            return string.Join("|", Kind.ToString(), TypeCode, Number, Date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 Amount.ToString("0.00", CultureInfo.InvariantCulture), Tax.ToString("0.00", CultureInfo.InvariantCulture),
                 Rate.ToString(CultureInfo.InvariantCulture), Cancelled ? "1" : "0", Period.ToString());
         }

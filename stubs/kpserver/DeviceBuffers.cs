@@ -4,6 +4,7 @@
 // little-endian, multi-byte numbers little-endian.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace KpServer
@@ -27,11 +28,11 @@ namespace KpServer
             buf[1] = (byte)(device.Machine >> 8);
             byte[] taxCode = gbk.GetBytes(device.TaxCode.PadRight(16));
             Array.Copy(taxCode, 0, buf, 2, 16);
-            WriteBcd(buf, 18, clock.ToString("yyyyMMddHHmmss"));
+            WriteBcd(buf, 18, clock.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
             if (main != null)
             {
-                WriteBcd(buf, 32, main.NextRepDate.ToString("yyyyMMdd"));
-                WriteBcd(buf, 155, main.LastRepDate.ToString("yyyyMMddHHmm"));
+                WriteBcd(buf, 32, main.NextRepDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
+                WriteBcd(buf, 155, main.LastRepDate.ToString("yyyyMMddHHmm", CultureInfo.InvariantCulture));
             }
             buf[40] = (byte)device.InvEmpty;
             buf[41] = IsReached(main == null ? DateTime.MaxValue : main.NextRepDate, clock);
@@ -225,9 +226,9 @@ namespace KpServer
                 buf[n] = (byte)kind.Code;
                 buf[n + 1] = IsReached(kind.NextRepDate, clock);
                 buf[n + 2] = IsReached(kind.LockedDate, clock);
-                WriteBcd(buf, n + 8, kind.LastRepDate.ToString("yyyyMMddHHmm"));
-                WriteBcd(buf, n + 14, kind.NextRepDate.ToString("yyyyMMdd"));
-                WriteBcd(buf, n + 18, kind.LockedDate.ToString("yyyyMMdd"));
+                WriteBcd(buf, n + 8, kind.LastRepDate.ToString("yyyyMMddHHmm", CultureInfo.InvariantCulture));
+                WriteBcd(buf, n + 14, kind.NextRepDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
+                WriteBcd(buf, n + 18, kind.LockedDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
             }
         }
 

@@ -2,6 +2,7 @@
 // transaction id, each computing its reply from the tax device's state and the request.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -196,7 +197,7 @@ namespace KpServer
             reply.Add("Qymc", _device.CompanyName);
             reply.Add("Kpjh", _device.Machine.ToString());
             reply.Add("Zdh", _device.Terminal.ToString());
-            reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss"));
+            reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
             return reply;
         }
 
@@ -228,7 +229,7 @@ namespace KpServer
         private Reply C010(string id, Dictionary<string, string> input)
         {
             Reply reply = new Reply(id);
-            reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss"));
+            reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
             return reply;
         }
 
