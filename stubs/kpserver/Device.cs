@@ -32,6 +32,7 @@ namespace KpServer
         public DateTime LockedDate;
         public string IssueDate = "";
         public int Period;
+        public List<int> Periods;
     }
 
     /// <summary>An invoice issued on the device (Invoice= lines).</summary>
@@ -264,6 +265,7 @@ namespace KpServer
                 case "LockedDate": kind.LockedDate = ParseDate(value); break;
                 case "IssueDate": kind.IssueDate = value; break;
                 case "Period": kind.Period = int.Parse(value); break;
+                case "Periods": kind.Periods = new List<string>(value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).ConvertAll(int.Parse); break;
                 case "": break;
                 default: throw new FormatException("Unknown kind field: " + name);
             }

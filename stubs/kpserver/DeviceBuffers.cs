@@ -1,6 +1,7 @@
 // Stand-in for the tax device's binary answers at login: builds the C001 DataBuf (the block that
 // TaxCard.jxkkcsh decodes) and StateBuf (the block that TaxCard.GetStateInfoBase decodes) from the
-// device state. Dates are BCD (0x20 0x26 0x12 0x14 = 2026-12-14), amounts are cents in 6 bytes
+// device state. Dates are BCD (0x20 0x26 0x12 0x14 = 2026-12-14) except the last report date at
+// offset 155 (binary: year - 2000, month, day, hour, minute, second); amounts are cents in 6 bytes
 // little-endian, multi-byte numbers little-endian.
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,9 @@ namespace KpServer
             if (main != null)
             {
                 WriteBcd(buf, 32, main.NextRepDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
-                WriteBcd(buf, 155, main.LastRepDate.ToString("yyyyMMddHHmm", CultureInfo.InvariantCulture));
+                DateTime last = main.LastRepDate;
+                byte[] lastBytes = last == DateTime.MinValue ? new byte[6] : new byte[] { (byte)(last.Year - 2000), (byte)last.Month, (byte)last.Day, (byte)last.Hour, (byte)last.Minute, (byte)last.Second };
+                lastBytes.CopyTo(buf, 155);
             }
             buf[40] = (byte)device.InvEmpty;
             buf[41] = IsReached(main == null ? DateTime.MaxValue : main.NextRepDate, clock);
@@ -232,18 +235,12 @@ namespace KpServer
             }
         }
 
-        /// <summary>A rate block of 30 bytes: count, then one byte per rate in tenths of a percent; 0xFF = none.</summary>
+        /// <summary>A rate block of 30 bytes: one byte per rate in whole percent, the rest 0xFF (first byte 0xFF = none).</summary>
         private static void WriteRateBlock(byte[] buf, int offset, List<decimal> percents)
         {
-            if (percents == null || percents.Count == 0)
+            for (int i = 0; i < 30; i++)
             {
-                buf[offset] = 0xFF;
-                return;
-            }
-            buf[offset] = (byte)Math.Min(percents.Count, 29);
-            for (int i = 0; i < percents.Count && i < 29; i++)
-            {
-                buf[offset + 1 + i] = (byte)(percents[i] * 10);
+                buf[offset + i] = percents != null && i < percents.Count ? (byte)percents[i] : (byte)0xFF;
             }
         }
 

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
 using System.Xml;
 
@@ -56,6 +58,12 @@ namespace KpServer
         public const string UnknownTaxpayer = "KPS_10001";
         public const string WrongMachine = "KPS_10002";
         public const string UnknownTransaction = "KPS_10003";
+
+        // The reply key stem of each invoice kind's report periods (TaxCard.GetPeriodCount).
+        private static readonly Dictionary<int, string> PeriodNames = new Dictionary<int, string>
+        {
+            { 0, "Zp" }, { 2, "Pt" }, { 11, "Hy" }, { 12, "Jdc" }, { 51, "Dz" }, { 41, "JS" }, { 52, "Dzzy" }, { 42, "Esc" },
+        };
 
         private readonly Device _device;
 
@@ -176,6 +184,14 @@ namespace KpServer
                 }
                 reply.Add("ExtendParams", Convert.ToBase64String(Encoding.UTF8.GetBytes(data.OuterXml)));
             }
+            foreach (KindInfo kind in _device.Kinds)
+            {
+                string name;
+                if (kind.Periods != null && PeriodNames.TryGetValue(kind.Code, out name))
+                {
+                    reply.Add(name + "PeriodCount", Convert.ToBase64String(SoapBytes(kind.Periods)));
+                }
+            }
             // Per kind: the month of its last report and its report period.
             XmlElement upload = reply.Add("UploadFlag", null);
             foreach (KindInfo kind in _device.Kinds)
@@ -187,6 +203,16 @@ namespace KpServer
                 reply.Add("Period", kind.Period.ToString(), group);
             }
             return reply;
+        }
+
+        /// <summary>The SOAP form (SoapFormatter) that TaxCardTool.Deserialize(bytes, TransportType.Soap) reads.</summary>
+        private static byte[] SoapBytes(object value)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new SoapFormatter().Serialize(stream, value);
+                return stream.ToArray();
+            }
         }
 
         /// <summary>The device's registration: taxpayer, company, machine, terminal, clock.</summary>
