@@ -470,7 +470,7 @@ namespace Alritec.FTaxBase
                                     for (int i = 0; i < vlen - 4; i++)
                                     {
                                         int oiltypevalue = outPara[240 + i + temp];
-                                        string oiltypename = OilTools.F2CList[oiltypevalue];
+                                        string oiltypename = OilTools.F2CList.ContainsKey(oiltypevalue) ? OilTools.F2CList[oiltypevalue] : "";
                                         if (!string.IsNullOrEmpty(oiltypename))
                                         {
                                             _cpyAuthList.Add(oiltypename);

@@ -128,7 +128,7 @@ namespace Alritec.FTaxBase
                         _lMonPeriod = -1;
                         if (_isUsb2)
                         {
-                            int[] drvPeriodcount = GetPeriodCount(0x00);
+                            int[] drvPeriodcount = GetPeriodCount(0x00).ToArray();
                             int curMuchine = drvPeriodcount[1];
                         }
                         return RepResult.rrSuccess;

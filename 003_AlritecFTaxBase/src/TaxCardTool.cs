@@ -15,7 +15,7 @@ using Microsoft.Win32;
 
 namespace Alritec.FTaxBase
 {
-    public class TaxCardTool
+    public static class TaxCardTool
     {
         /// <summary>
         /// 基本地址
@@ -90,6 +90,18 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
+        /// 反序列化 byte数组 object对象，Soap或二进制格式
+        /// </summary>
+        public static object Deserialize(byte[] buf, TransportType type)
+        {
+            IFormatter formatter = type == TransportType.Soap ? (IFormatter)new SoapFormatter() : new BinaryFormatter();
+            using (MemoryStream stream = new MemoryStream(buf))
+            {
+                return formatter.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
         /// 对象序列化为byte数组
         /// </summary>
         /// <param name="obj"></param>
@@ -103,7 +115,7 @@ namespace Alritec.FTaxBase
                 {
                     BinaryFormatter formater = new BinaryFormatter();
                     formater.Serialize(stream, obj);
-                    buf = stream.GetBuffer();
+                    buf = stream.ToArray();
                     return buf;
                 }
             }
@@ -683,7 +695,7 @@ namespace Alritec.FTaxBase
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
-        public static string FormatDateTime(DateTime dt)
+        public static string FormatDateTime(this DateTime dt)
         {
             return dt.Year.ToString("D4") + "-"
             + dt.Month.ToString("D2") + "-"
@@ -697,7 +709,7 @@ namespace Alritec.FTaxBase
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
-        public static string FormatDateTimeEx(Object dt)
+        public static string FormatDateTimeEx(this Object dt)
         {
             if (dt == null || dt.ToString() == "")
             {
@@ -762,7 +774,7 @@ namespace Alritec.FTaxBase
             return Convert.FromBase64String(str);
         }
 
-        public static int GetReturnErrCode(string errcode)
+        public static int GetReturnErrCode(this string errcode)
         {
             int resultcode = -1;
             if (!string.IsNullOrWhiteSpace(errcode))

@@ -1,0 +1,58 @@
+namespace Alritec.FTaxBase.Synchro
+{
+    /// <summary>
+    /// 金税盘返回数据的解读
+    /// </summary>
+    public static class JSPDisk
+    {
+        /// <summary>
+        /// 设备返回的压缩税号；设备通道未接入时为""
+        /// </summary>
+        public static string GetTaxCode(byte data)
+        {
+            return "";
+        }
+
+        /// <summary>
+        /// 分机号，-1为无效；设备通道未接入时为-1
+        /// </summary>
+        public static int CheckIsZFJ(byte data)
+        {
+            return -1;
+        }
+    }
+
+    /// <summary>
+    /// 配置目录
+    /// </summary>
+    public static class TaxPropertyUtil
+    {
+        public static string ConfigPath { get; private set; }
+
+        public static void Initialize(string path, string name)
+        {
+            ConfigPath = System.IO.Path.Combine(path ?? "", name);
+        }
+    }
+
+    /// <summary>
+    /// 税号压缩
+    /// </summary>
+    public class TaxCodeUtil
+    {
+        private static readonly TaxCodeUtil _instance = new TaxCodeUtil();
+
+        public static TaxCodeUtil CreateInstance()
+        {
+            return _instance;
+        }
+
+        /// <summary>
+        /// 压缩税号；压缩算法未知，返回原税号
+        /// </summary>
+        public string CompressTaxCode(string taxCode, string regionCode)
+        {
+            return taxCode;
+        }
+    }
+}

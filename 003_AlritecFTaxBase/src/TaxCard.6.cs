@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Net.NetworkInformation;
+using System.Text;
+
+namespace Alritec.FTaxBase
+{
+    /// <summary>
+    /// 报税卡公共类：实例、错误码、扩展参数与设备数据的解码
+    /// </summary>
+    public partial class TaxCard
+    {
+        private static TaxCard _instance;
+        private static readonly object _padLock = new object();
+        private ClientBus _clientBuf;
+        private SQXXLIST _qylx;
+
+        /// <summary>
+        /// 关卡：清除开卡状态与登录信息
+        /// </summary>
+        public bool TaxCardClose()
+        {
+            _isCardOpen = false;
+            _LoginInfo = null;
+            _extandParams = new Dictionary<string, string>();
+            return true;
+        }
+
+        /// <summary>
+        /// 错误码文本 TCD_返回码_功能号
+        /// </summary>
+        private string GetErrorCode(int retCode)
+        {
+            return "TCD_" + retCode + "_" + _funcNo;
+        }
+
+        /// <summary>
+        /// 由票种授权得出企业类型；refresh为false时沿用已有结果
+        /// </summary>
+        private void GetQYLXInfo(bool refresh)
+        {
+            if (_qylx != null && !refresh)
+            {
+                return;
+            }
+            SQXXLIST qylx = new SQXXLIST();
+            if (_invSQInfo != null)
+            {
+                qylx.ISZYFP = _invSQInfo["0"] != null;
+                qylx.ISPTFP = _invSQInfo["2"] != null;
+                qylx.ISHY = _invSQInfo["11"] != null;
+                qylx.ISJDC = _invSQInfo["12"] != null;
+                qylx.ISPTFPJSP = _invSQInfo["41"] != null;
+                qylx.ISESC = _invSQInfo["42"] != null;
+                qylx.ISPTFPDZ = _invSQInfo["51"] != null;
+                qylx.ISZYFPDZ = _invSQInfo["52"] != null;
+                qylx.ISTDQY = _invSQInfo.IsTDQY;
+                qylx.ISTLQY = _invSQInfo.IsTLQY;
+            }
+            _qylx = qylx;
+        }
+
+        /// <summary>
+        /// 设备命令的输入缓冲：0-1功能号，2-3子功能号，4参数个数，5起各参数GBK文本以'\0'结尾，1000-1015为附加数据
+        /// </summary>
+        private byte[] GetParaBuffer(int func, int sub, List<string> paras = null)
+        {
+            byte[] buf = new byte[1024];
+            BitConverter.GetBytes((ushort)func).CopyTo(buf, 0);
+            BitConverter.GetBytes((ushort)sub).CopyTo(buf, 2);
+            int offset = 5;
+            if (paras != null)
+            {
+                buf[4] = (byte)paras.Count;
+                foreach (string para in paras)
+                {
+                    byte[] bytes = TaxCardTool.GetBytes(para ?? "");
+                    bytes.CopyTo(buf, offset);
+                    offset += bytes.Length + 1;
+                }
+            }
+            return buf;
+        }
+
+        /// <summary>
+        /// 设备命令通道：本库未接入金税设备驱动，记下功能号并返回-1
+        /// </summary>
+        private int CallTax(byte[] inPara, byte[] outPara)
+        {
+            _funcNo = BitConverter.ToUInt16(inPara, 0);
+            Log.Error("[CallTax] 未接入金税设备，功能号：" + _funcNo);
+            return -1;
+        }
+
+        /// <summary>
+        /// 第一块可用网卡的MAC地址，如 00-1A-2B-3C-4D-5E
+        /// </summary>
+        private string GetMacAddress()
+        {
+            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                byte[] mac = nic.GetPhysicalAddress().GetAddressBytes();
+                if (nic.NetworkInterfaceType != NetworkInterfaceType.Loopback && mac.Length == 6)
+                {
+                    return BitConverter.ToString(mac);
+                }
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// 服务器要求改用安全连接时切换地址；本库的C001应答不带该要求，地址不变
+        /// </summary>
+        private void ServerToClientSSL_SERVER_URL()
+        {
+            Log.Debug("[C001]服务器地址：" + ServerURL);
+        }
+
+        /// <summary>
+        /// 设置扩展参数，已有的键覆盖
+        /// </summary>
+        public void SetExtandParams(string key, string value)
+        {
+            if (_extandParams == null)
+            {
+                _extandParams = new Dictionary<string, string>();
+            }
+            _extandParams[key] = value;
+        }
+
+        /// <summary>
+        /// 税率授权块：每字节一个百分数税率，0xFF结束，最多30字节；返回如"17,13,6"
+        /// </summary>
+        private string GetTaxRateString(byte[] block)
+        {
+            List<string> rates = new List<string>();
+            for (int i = 0; i < block.Length && i < 30 && block[i] != 0xFF; i++)
+            {
+                rates.Add(block[i].ToString());
+            }
+            return string.Join(",", rates.ToArray());
+        }
+
+        private string PadL(string s, int width, char pad)
+        {
+            return s.PadLeft(width, pad);
+        }
+
+        /// <summary>
+        /// BCD码转数字文本，每字节两位，高半字节在前
+        /// </summary>
+        private string DecodeBCD(byte[] bcd, int len)
+        {
+            StringBuilder text = new StringBuilder();
+            for (int i = 0; i < len; i++)
+            {
+                text.Append(bcd[i] >> 4).Append(bcd[i] & 0x0F);
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// 压缩的类别代码：5字节去掉首字节高两位标志后的大端整数，补足10位
+        /// </summary>
+        private string UnpackTypeCode(byte[] packed)
+        {
+            long value = packed[0] & 0x3F;
+            for (int i = 1; i < 5; i++)
+            {
+                value = (value << 8) | packed[i];
+            }
+            return value.ToString().PadLeft(10, '0');
+        }
+
+        /// <summary>
+        /// 当前发票卷的限额：取库存中该种类的第一卷，没有时为0
+        /// </summary>
+        private void GetCurrentInvCode(InvoiceType invType)
+        {
+            _currentInvType = invType;
+            _cachInvLimit = "0";
+            foreach (InvVolumeApp vol in GetInvStock())
+            {
+                if (vol.InvType == (byte)invType)
+                {
+                    _cachInvLimit = vol.InvLimit.ToString();
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 抄税后读取设备的抄税日期；本库未接入金税设备，日期沿用开卡时的值
+        /// </summary>
+        private void GetCSDate(int kind)
+        {
+            Log.Debug("[GetCSDate] 发票种类：" + kind);
+        }
+
+        /// <summary>
+        /// 某期的发票份数（设备）；本库未接入金税设备，为0
+        /// </summary>
+        private long HistFpNum(int period)
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// 设备中第index张发票的概要；本库未接入金税设备，为null
+        /// </summary>
+        private InvDetail GetInvRoughly(int index)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// 设备中第index张发票；本库未接入金税设备，为null
+        /// </summary>
+        private InvDetail GetInvoice(int index)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// 清卡前清除设备状态；本库未接入金税设备，只记日志
+        /// </summary>
+        private void ClearDevice()
+        {
+            Log.Debug("[ClearDevice]");
+        }
+    }
+}
