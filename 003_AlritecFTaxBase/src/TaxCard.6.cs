@@ -119,7 +119,7 @@ namespace Alritec.FTaxBase
         /// <summary>
         /// 设置扩展参数，已有的键覆盖
         /// </summary>
-        public void SetExtandParams(string key, string value)
+        private void SetExtandParams(string key, string value)
         {
             if (_extandParams == null)
             {
