@@ -11,7 +11,6 @@ namespace Alritec.FTaxBase
     public class IDEA
     {
         private byte[] _key;
-        private bool _decrypt;
 
         /// <summary>
         /// 设置16字节密钥
@@ -19,15 +18,13 @@ namespace Alritec.FTaxBase
         public void GetEncryptoKey(byte[] key)
         {
             _key = key;
-            _decrypt = false;
         }
 
         /// <summary>
-        /// 改用解密密钥
+        /// 准备解密密钥；解密子密钥在IdeaCrypto(data, false)时由同一密钥导出，这里无需另算
         /// </summary>
         public void MakeDecryptoKey()
         {
-            _decrypt = true;
         }
 
         /// <summary>
@@ -36,7 +33,7 @@ namespace Alritec.FTaxBase
         public string IdeaCrypto(byte[] data, bool encrypt)
         {
             IdeaEngine engine = new IdeaEngine();
-            engine.Init(encrypt && !_decrypt, new KeyParameter(_key));
+            engine.Init(encrypt, new KeyParameter(_key));
             byte[] result = new byte[data.Length];
             for (int i = 0; i + 8 <= data.Length; i += 8)
             {

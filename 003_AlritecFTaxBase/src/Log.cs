@@ -16,7 +16,7 @@ namespace Alritec.FTaxBase
         /// <summary>
         /// 日志目录
         /// </summary>
-        public static string LogPath
+        private static string LogPath
         {
             get { return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Log"); }
         }
