@@ -83,13 +83,36 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 设备命令通道：本库未接入金税设备驱动，记下功能号并返回-1
+        /// 设备命令通道：参数缓冲作为C012的DataBuf经开票服务器送到金税设备；返回设备的返回码（0成功），
+        /// 应答的DataBuf写入outPara，应答带StateBuf时刷新缓存的设备状态
         /// </summary>
         private int CallTax(byte[] inPara, byte[] outPara)
         {
             _funcNo = BitConverter.ToUInt16(inPara, 0);
-            Log.Error("[CallTax] 未接入金税设备，功能号：" + _funcNo);
-            return -1;
+            Dictionary<string, string> cmd = new Dictionary<string, string>();
+            cmd.Add("id", "C012");
+            cmd.Add("Nsrsbh", TaxCode);
+            cmd.Add("Zdh", _taxZDH);
+            cmd.Add("Status", _taxStatus);
+            cmd.Add("DataBuf", TaxCardTool.ToBase64String(inPara));
+            cmd.Add("ClientFlag", cardType.StartsWith(_CARDTYPE) ? "Alritec_" + TaxCode + "_" + kpjh + "_" + _taxZDH : _MacAddress);
+            Dictionary<string, string> result = ParseCommand(cmd);
+            if (result == null)
+            {
+                return 90044;
+            }
+            string data;
+            Array.Clear(outPara, 0, outPara.Length);
+            if (result.TryGetValue("DataBuf", out data) && data.Length > 0)
+            {
+                byte[] bytes = TaxCardTool.FromBase64String(data);
+                Array.Copy(bytes, outPara, Math.Min(bytes.Length, outPara.Length));
+            }
+            if (result.TryGetValue("StateBuf", out data) && data.Length > 0)
+            {
+                GetStateInfoBase(TaxCardTool.FromBase64String(data));
+            }
+            return result["Code"].GetReturnErrCode();
         }
 
         /// <summary>

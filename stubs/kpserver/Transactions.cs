@@ -66,10 +66,12 @@ namespace KpServer
         };
 
         private readonly Device _device;
+        private readonly DeviceFunctions _functions;
 
         public Transactions(Device device)
         {
             _device = device;
+            _functions = new DeviceFunctions(device);
         }
 
         /// <summary>C001, C036, C037 and C038 are read by the client as UTF-8, the rest as GBK.</summary>
@@ -101,6 +103,7 @@ namespace KpServer
                 case "C002": return C002(id, input);
                 case "C006": return C006(id, input);
                 case "C010": return C010(id, input);
+                case "C012": return C012(id, input);
                 case "C019": return C019(id, input);
                 case "C003":
                 case "C004":
@@ -109,7 +112,6 @@ namespace KpServer
                 case "C008":
                 case "C009":
                 case "C011":
-                case "C012":
                 case "C013":
                 case "C014":
                 case "C015":
@@ -147,6 +149,20 @@ namespace KpServer
                 default:
                     return new Reply(id, UnknownTransaction, "Unknown transaction " + id);
             }
+        }
+
+        /// <summary>
+        /// The tax device channel: DataBuf is the client's parameter buffer; the reply carries the
+        /// device's code ("0000" when done), its output buffer and its state after the function.
+        /// </summary>
+        private Reply C012(string id, Dictionary<string, string> input)
+        {
+            byte[] output;
+            int code = _functions.Run(DeviceCall.Parse(Convert.FromBase64String(input["DataBuf"])), out output);
+            Reply reply = new Reply(id, code == 0 ? Reply.Success : code.ToString());
+            reply.Add("DataBuf", Convert.ToBase64String(output));
+            reply.Add("StateBuf", Convert.ToBase64String(DeviceBuffers.BuildStateBuf(_device)));
+            return reply;
         }
 
         /// <summary>Login: the device's open block (DataBuf), its state (StateBuf) and company data.</summary>
