@@ -94,7 +94,7 @@ namespace skfp.update
         {
             try
             {
-                string fullBase = Path.GetFullPath(baseFolder).TrimEnd('\\') + "\\";
+                string fullBase = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string fullPath = Path.GetFullPath(path);
                 return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
             }
@@ -525,7 +525,7 @@ namespace skfp.update
                                 }
                                 
                             }
-                            throw e;
+                            if (!isKillPro) { throw e; }
                         }
                     }
 
@@ -1137,6 +1137,7 @@ namespace skfp.update
                 try
                 {
                     updateKP(Directory.GetParent(rootKPPath).FullName);
+                    initDriver();
                 }
                 catch (Exception e)
                 {
