@@ -1,7 +1,7 @@
 // Stand-in for the user in front of the updater. Copied into the install folder beside skfp.update.exe, it runs
 // the updater's own Main in this process (so Application.StartupPath is that folder) with the same arguments.
-// Meanwhile it writes to dialogs.txt beside itself whether the updater's window is visible and what each other
-// window (version notes, message box) shows, and closes that window as a click on its button would.
+// Meanwhile it writes to dialogs.txt beside itself each change of the updater's window (visible or not, its texts)
+// and what each other window (version notes, message box) shows, and closes that window as a click on its button would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +35,7 @@ static class UserStandIn
                 {
                     if (form.GetType().Name == "UpdateDlg")
                     {
-                        string state = "UpdateDlg visible=" + form.Visible;
+                        string state = (string)form.Invoke((Func<string>)delegate { return "UpdateDlg visible=" + form.Visible + ": " + Texts(form); });
                         if (state != lastState)
                         {
                             File.AppendAllText(record, state + Environment.NewLine);
