@@ -43,6 +43,7 @@ namespace skfp.update
             btnOK.Dock = DockStyle.Bottom;
             this.Controls.Add(btnOK);
             this.AcceptButton = btnOK;
+            this.ActiveControl = btnOK;
         }
 
         private void addTopLabel(string text, Color color)
