@@ -137,5 +137,17 @@ namespace Tests.Updater
             Assert.DoesNotContain("skfpShell.exe  waitForExit", Read("skfp.update.log"));
             Assert.False(File.Exists(Path.Combine(kp, "skfpShell.ran")));
         }
+
+        [Fact]
+        public void TargetThatCannotBeReplacedIsReportedAndTheMainShellNotStarted()
+        {
+            File.Delete(Path.Combine(kp, "skfp.dll"));   // a link into a missing folder: no copy can write it, even as root
+            Run("ln", "-s /nonexistent/skfp.dll \"" + Path.Combine(kp, "skfp.dll") + "\"");
+            RunUpdater("1");
+            Assert.Matches("\\w+: 提示 \\|", Read("dialogs.txt"));
+            Assert.Equal("2", DownloadInfo().Root.Element("DownloadStatus").Value);
+            Assert.DoesNotContain("skfpShell.exe  waitForExit", Read("skfp.update.log"));
+            Assert.False(File.Exists(Path.Combine(kp, "skfpShell.ran")));
+        }
     }
 }
