@@ -136,8 +136,16 @@ namespace Tests.FTaxBase
             Machine = keys["Machine"];
             Terminal = keys["Terminal"];
             Identity = "PRINTER#" + TaxCode + "#" + Machine + "#" + Terminal;
-            AddCertificate(MakeCertificate(TaxCode, Machine, Terminal, new DateTime(2020, 1, 1), new DateTime(2040, 1, 1)));
             Server = new KpServer();
+            try
+            {
+                AddCertificate(MakeCertificate(TaxCode, Machine, Terminal, new DateTime(2020, 1, 1), new DateTime(2040, 1, 1)));
+            }
+            catch
+            {
+                Server.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
