@@ -919,7 +919,7 @@ namespace Alritec.FTaxBase
                     }
                     // Each period key the server returns overwrites or adds the cached login
                     // value. Keys that are absent keep their old value.
-                    string tempDicionaryName = "ZpPeriod";
+                    string tempDicionaryName = "ZpPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -931,7 +931,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "PtPeriod";
+                    tempDicionaryName = "PtPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -943,7 +943,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "HyPeriod";
+                    tempDicionaryName = "HyPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -955,7 +955,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "JdcPeriod";
+                    tempDicionaryName = "JdcPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -967,7 +967,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "DzPeriod";
+                    tempDicionaryName = "DzPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -979,7 +979,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "JSPeriod";
+                    tempDicionaryName = "JSPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -991,7 +991,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "EscPeriod";
+                    tempDicionaryName = "EscPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
@@ -1003,7 +1003,7 @@ namespace Alritec.FTaxBase
                             _LoginInfo.Add(tempDicionaryName, returnDictionary[tempDicionaryName]);
                         }
                     }
-                    tempDicionaryName = "DzzyPeriod";
+                    tempDicionaryName = "DzzyPeriodCount";
                     if (returnDictionary.ContainsKey(tempDicionaryName))
                     {
                         if (_LoginInfo.ContainsKey(tempDicionaryName))
