@@ -213,11 +213,23 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 抄税后读取设备的抄税日期；本库未接入金税设备，日期沿用开卡时的值
+        /// 抄税或清卡后读取该发票种类的抄税日期：设备功能0x0B子功能1，应答为DateInfo（上次抄税、锁死、下次抄税日期）
         /// </summary>
         private void GetCSDate(int kind)
         {
             Log.Debug("[GetCSDate] 发票种类：" + kind);
+            List<string> para = new List<string>();
+            para.Add(kind.ToString());
+            byte[] outPara = new byte[_outParaSize];
+            int ret = CallTax(GetParaBuffer(0x0b, 1, para), outPara);
+            List<string> dates = ret == 0 ? (List<string>)TaxCardTool.Deserialize(CommonTool.GetSubArray(outPara, 0, Array.IndexOf(outPara, (byte)0)), 3) : null;
+            if (dates == null || dates.Count < 3)
+            {
+                Log.Error("[GetCSDate] 读取抄税日期失败，返回码：" + ret);
+                return;
+            }
+            _lastRepDate = DateTime.Parse(dates[0]);
+            _repDate = DateTime.Parse(dates[2]);
         }
 
         /// <summary>
@@ -245,11 +257,12 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 清卡前清除设备状态；本库未接入金税设备，只记日志
+        /// 清卡前清除设备中未写完的抄税：设备功能CleanTheVolume子功能1
         /// </summary>
         private void ClearDevice()
         {
-            Log.Debug("[ClearDevice]");
+            int ret = CallTax(GetParaBuffer((int)DriverFunctionInfoList.CleanTheVolume, 1), _OutPara);
+            Log.Debug("[ClearDevice] 返回码：" + ret);
         }
     }
 }
