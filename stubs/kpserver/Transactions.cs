@@ -102,6 +102,7 @@ namespace KpServer
                 case "C001": return C001(id, input);
                 case "C002": return C002(id, input);
                 case "C006": return C006(id, input);
+                case "C008": return C008(id, input);
                 case "C010": return C010(id, input);
                 case "C012": return C012(id, input);
                 case "C019": return C019(id, input);
@@ -109,7 +110,6 @@ namespace KpServer
                 case "C004":
                 case "C005":
                 case "C007":
-                case "C008":
                 case "C009":
                 case "C011":
                 case "C013":
@@ -263,6 +263,33 @@ namespace KpServer
                 {
                     reply.Add("Fpxx", invoices[index - 1].ToString());
                 }
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// Remote report of the kind Fpzl: the reported invoices (DataBuf: their records, GBK, one a
+        /// line), the time from the last report (StartTime) to this one (EndTime), the fresh state
+        /// and the kind's report periods.
+        /// </summary>
+        private Reply C008(string id, Dictionary<string, string> input)
+        {
+            KindInfo kind = _device.FindKind(int.Parse(input["Fpzl"]));
+            if (kind == null)
+            {
+                return new Reply(id, DeviceFunctions.KindNotAuthorised.ToString(), "Kind " + input["Fpzl"] + " is not authorised");
+            }
+            DateTime start = kind.LastRepDate;
+            List<string> records = _functions.Report(kind).ConvertAll(invoice => invoice.ToString());
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", Convert.ToBase64String(Encoding.GetEncoding("GBK").GetBytes(string.Join("\n", records))));
+            reply.Add("StartTime", start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            reply.Add("EndTime", kind.LastRepDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            reply.Add("StateBuf", Convert.ToBase64String(DeviceBuffers.BuildStateBuf(_device)));
+            string name;
+            if (kind.Periods != null && PeriodNames.TryGetValue(kind.Code, out name))
+            {
+                reply.Add(name + "PeriodCount", Convert.ToBase64String(SoapBytes(kind.Periods)));
             }
             return reply;
         }
