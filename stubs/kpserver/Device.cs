@@ -47,6 +47,8 @@ namespace KpServer
         public decimal Rate;
         public bool Cancelled;
         public int Period;
+        /// <summary>Issued off line, not yet uploaded (optional tenth field, 1/0).</summary>
+        public bool OffLine;
 
         public override string ToString()
         {
@@ -271,7 +273,7 @@ namespace KpServer
             }
         }
 
-        /// <summary>Invoice=kind|type code|number|yyyy-MM-dd HH:mm:ss|amount|tax|rate %|cancelled 0/1|report period</summary>
+        /// <summary>Invoice=kind|type code|number|yyyy-MM-dd HH:mm:ss|amount|tax|rate %|cancelled 0/1|report period[|off line 0/1]</summary>
         private static InvoiceRecord ParseInvoice(string value)
         {
             string[] f = value.Split('|');
@@ -286,6 +288,7 @@ namespace KpServer
                 Rate = ParseAmount(f[6]),
                 Cancelled = f[7] == "1",
                 Period = int.Parse(f[8]),
+                OffLine = f.Length > 9 && f[9] == "1",
             };
         }
 
