@@ -1,3 +1,6 @@
+using System;
+using System.Text;
+
 namespace Alritec.FTaxBase.Synchro
 {
     /// <summary>
@@ -6,19 +9,33 @@ namespace Alritec.FTaxBase.Synchro
     public static class JSPDisk
     {
         /// <summary>
-        /// 设备返回的压缩税号；设备通道未接入时为""
+        /// 报税盘身份中压缩税号的长度（GBK，以'\0'补齐），其后2字节为开票机号
         /// </summary>
-        public static string GetTaxCode(byte data)
+        public const int TaxCodeLength = 20;
+
+        /// <summary>
+        /// 设备返回的压缩税号（自offset起）；无税号时为""
+        /// </summary>
+        public static string GetTaxCode(byte[] data, int offset)
         {
-            return "";
+            int end = offset;
+            while (end < offset + TaxCodeLength && data[end] != 0)
+            {
+                end++;
+            }
+            return Encoding.GetEncoding("GBK").GetString(data, offset, end - offset).Trim();
         }
 
         /// <summary>
-        /// 分机号，-1为无效；设备通道未接入时为-1
+        /// 设备返回的开票机号（税号之后），-1为无效：无税号
         /// </summary>
-        public static int CheckIsZFJ(byte data)
+        public static int CheckIsZFJ(byte[] data, int offset)
         {
-            return -1;
+            if (data[offset] == 0)
+            {
+                return -1;
+            }
+            return BitConverter.ToUInt16(data, offset + TaxCodeLength);
         }
     }
 

@@ -661,8 +661,8 @@ namespace Alritec.FTaxBase
             _retCode = CallTax(srcBuffer, outBuffer);
             if (_retCode == 0)
             {
-                string taxcode = JSPDisk.GetTaxCode(outBuffer[2]);
-                int machineno = JSPDisk.CheckIsZFJ(outBuffer[2]);
+                string taxcode = JSPDisk.GetTaxCode(outBuffer, 2);
+                int machineno = JSPDisk.CheckIsZFJ(outBuffer, 2);
                 if (String.IsNullOrEmpty(taxcode) || machineno == -1)
                 {
                     return false;

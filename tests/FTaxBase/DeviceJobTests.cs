@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Alritec.FTaxBase;
+using Alritec.FTaxBase.Util.Common;
 using Xunit;
 
 namespace Tests.FTaxBase
@@ -37,6 +38,90 @@ namespace Tests.FTaxBase
             finally
             {
                 kp.Close();
+            }
+        }
+
+        [Fact]
+        public void SetCardClockHoldsAcrossReopen()
+        {
+            DateTime t = new DateTime(2026, 12, 20, 8, 0, 0);
+            using (KpServer server = new KpServer(kp.DeviceText))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    DateTime set = DateTime.Now;
+                    Assert.True(card.SetCardClock(t));
+                    kp.Close();
+                    card = kp.Open(server);
+                    DateTime clock = card.GetCardClock();
+                    Assert.InRange(clock, t, t.Add(DateTime.Now - set).AddSeconds(2));
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void TBRegisterRegistersOnce()
+        {
+            using (KpServer server = new KpServer(kp.DeviceText))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    Assert.Equal(0, card.StateInfo.TBRegFlag);
+                    Assert.Equal(RegResult.success, card.TBRegister());
+                    Assert.Equal(1, card.StateInfo.TBRegFlag);
+                    Assert.Equal(RegResult.hasReged, card.TBRegister());
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("CompressCode=110108MA00KPS01", true)]
+        [InlineData("CompressCode=", false)]
+        public void CheckIsSelfComparesTheDiskIdentity(string compressCode, bool expected)
+        {
+            using (KpServer server = new KpServer(kp.DeviceText.Replace("CompressCode=110108MA00KPS01", compressCode)))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    Assert.Equal(expected, card.CheckIsSelf());
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void StateDriverAndStoreJobs()
+        {
+            using (KpServer server = new KpServer(kp.DeviceText))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    Assert.Equal(DrvState.dsOpen, card.GetDriverState());
+                    TaxStateInfo state = card.GetStateInfo();
+                    Assert.Equal(new ushort[] { 1, 0, 3, 2, 32 }, new[] { state.IsMainMachine, state.MachineNumber, state.MajorVersion, state.MinorVersion, state.LockedDays });
+                    Assert.False(card.UKeyCSQry());
+                    card.ClearInvStore();
+                    Assert.Equal(0, card.RetCode);
+                }
+                finally
+                {
+                    kp.Close();
+                }
             }
         }
     }
