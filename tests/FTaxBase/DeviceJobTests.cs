@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using Alritec.FTaxBase;
+using Alritec.FTaxBase.Util.Common;
+using Xunit;
+
+namespace Tests.FTaxBase
+{
+    /// <summary>The device jobs of TaxCard through the C012 channel against the KpServer stand-in (device.txt: clock 2026-12-14, card from 2020-01).</summary>
+    [Collection("TaxCard")]
+    public class DeviceJobTests
+    {
+        private readonly TaxCardFixture kp;
+
+        public DeviceJobTests(TaxCardFixture kp)
+        {
+            this.kp = kp;
+        }
+
+        [Fact]
+        public void InvoiceCountsFromIssuedInvoices()
+        {
+            TaxCard card = kp.Open();
+            try
+            {
+                Assert.Equal(3, card.GetInvCount(2026, 11));
+                Assert.Equal(2, card.GetInvCount(12));
+                Assert.Equal(-1, card.GetInvCount(2019, 12));
+                Assert.Equal(-1, card.GetInvCount(2027, 1));
+                Assert.Equal(1, card.GetOffLineInvCount(2026, 12));
+                Assert.Equal(0, card.GetOffLineInvCount(2026, 11));
+                Assert.Equal(2, card.GetCurInvCount());
+                Assert.Equal(3, card.GetHistInvCount());
+                List<int> months = card.GetHistMonInvCount();
+                Assert.Equal(13, months.Count);
+                Assert.Equal(new[] { 2, 3, 0 }, months.GetRange(0, 3));
+            }
+            finally
+            {
+                kp.Close();
+            }
+        }
+
+        [Fact]
+        public void SetCardClockHoldsAcrossReopen()
+        {
+            DateTime t = new DateTime(2026, 12, 20, 8, 0, 0);
+            using (KpServer server = new KpServer(kp.DeviceText))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    DateTime set = DateTime.Now;
+                    Assert.True(card.SetCardClock(t));
+                    kp.Close();
+                    card = kp.Open(server);
+                    DateTime clock = card.GetCardClock();
+                    Assert.InRange(clock, t, t.Add(DateTime.Now - set).AddSeconds(2));
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void TBRegisterRegistersOnce()
+        {
+            using (KpServer server = new KpServer(kp.DeviceText))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    Assert.Equal(0, card.StateInfo.TBRegFlag);
+                    Assert.Equal(RegResult.success, card.TBRegister());
+                    Assert.Equal(1, card.StateInfo.TBRegFlag);
+                    Assert.Equal(RegResult.hasReged, card.TBRegister());
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("CompressCode=110108MA00KPS01", true)]
+        [InlineData("CompressCode=", false)]
+        public void CheckIsSelfComparesTheDiskIdentity(string compressCode, bool expected)
+        {
+            using (KpServer server = new KpServer(kp.DeviceText.Replace("CompressCode=110108MA00KPS01", compressCode)))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    Assert.Equal(expected, card.CheckIsSelf());
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void StateDriverAndStoreJobs()
+        {
+            using (KpServer server = new KpServer(kp.DeviceText))
+            {
+                TaxCard card = kp.Open(server);
+                try
+                {
+                    Assert.Equal(DrvState.dsOpen, card.GetDriverState());
+                    TaxStateInfo state = card.GetStateInfo();
+                    Assert.Equal(new ushort[] { 1, 0, 3, 2, 32 }, new[] { state.IsMainMachine, state.MachineNumber, state.MajorVersion, state.MinorVersion, state.LockedDays });
+                    Assert.False(card.UKeyCSQry());
+                    card.ClearInvStore();
+                    Assert.Equal(0, card.RetCode);
+                }
+                finally
+                {
+                    kp.Close();
+                }
+            }
+        }
+    }
+}
