@@ -97,6 +97,9 @@ namespace KpServer
         public List<InvoiceRecord> Invoices = new List<InvoiceRecord>();
         public Dictionary<string, string> ExtendParams = new Dictionary<string, string>();
 
+        /// <summary>The card's 16-byte IDEA key (IdeaKey=hex), used by C015; null when the line is missing.</summary>
+        public byte[] IdeaKey;
+
         /// <summary>Every key=value line of the data file, in order (repeated keys kept).</summary>
         public List<KeyValuePair<string, string>> Lines = new List<KeyValuePair<string, string>>();
 
@@ -207,6 +210,7 @@ namespace KpServer
             device.CardBeginDate = text("CardBeginDate", "");
             device.TBRegistered = text("TBRegistered", "0") == "1";
             device.TBCapacity = number("TBCapacity", 0);
+            device.IdeaKey = values.ContainsKey("IdeaKey") ? Org.BouncyCastle.Utilities.Encoders.Hex.Decode(values["IdeaKey"]) : null;
             if (values.ContainsKey("Clock"))
             {
                 device.SetClock(ParseDate(values["Clock"]));

@@ -7,6 +7,8 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
 using System.Xml;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Parameters;
 
 namespace KpServer
 {
@@ -105,6 +107,7 @@ namespace KpServer
                 case "C010": return C010(id, input);
                 case "C012": return C012(id, input);
                 case "C019": return C019(id, input);
+                case "C015": return C015(id, input);
                 case "C003":
                 case "C004":
                 case "C005":
@@ -114,7 +117,6 @@ namespace KpServer
                 case "C011":
                 case "C013":
                 case "C014":
-                case "C015":
                 case "C016":
                 case "C017":
                 case "C018":
@@ -272,6 +274,33 @@ namespace KpServer
         {
             Reply reply = new Reply(id);
             reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            return reply;
+        }
+
+        // The reply code of C015 when the device holds no IDEA key.
+        public const string NoIdeaKey = "KPS_10015";
+
+        /// <summary>
+        /// IDEA encryption (ECB) of DataBuf with the card's key; the input is padded with '\0' to
+        /// whole 8-byte blocks.
+        /// </summary>
+        private Reply C015(string id, Dictionary<string, string> input)
+        {
+            if (_device.IdeaKey == null)
+            {
+                return new Reply(id, NoIdeaKey, "The device holds no IDEA key");
+            }
+            byte[] data = Convert.FromBase64String(input["DataBuf"]);
+            byte[] blocks = new byte[(data.Length + 7) / 8 * 8];
+            Array.Copy(data, blocks, data.Length);
+            IdeaEngine engine = new IdeaEngine();
+            engine.Init(true, new KeyParameter(_device.IdeaKey));
+            for (int i = 0; i < blocks.Length; i += 8)
+            {
+                engine.ProcessBlock(blocks, i, blocks, i);
+            }
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", Convert.ToBase64String(blocks));
             return reply;
         }
 
