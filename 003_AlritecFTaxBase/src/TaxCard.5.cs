@@ -520,7 +520,8 @@ namespace Alritec.FTaxBase
             // decode back losslessly.
             byte[] src = System.Text.Encoding.GetEncoding("GB18030").GetBytes(Content);
             byte[] ret = IDEAEncrypt(src);
-            return System.Text.Encoding.GetEncoding("GB18030").GetString(ret);
+            // A failed encryption (null) gives null, as the byte form does.
+            return ret == null ? null : System.Text.Encoding.GetEncoding("GB18030").GetString(ret);
         }
 
         /// <summary>
