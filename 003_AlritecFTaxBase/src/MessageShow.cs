@@ -4,24 +4,6 @@ using System.Windows.Forms;
 namespace Alritec.FTaxBase
 {
     /// <summary>
-    /// 本产品的消息框
-    /// </summary>
-    public class MessageBoxST
-    {
-        private readonly MsgBoxInfo _info;
-
-        public MessageBoxST(MsgBoxInfo info)
-        {
-            _info = info;
-        }
-
-        public DialogResult ShowDialog()
-        {
-            return MessageBox.Show(_info.Text, _info.Caption ?? "", _info.MessageBoxButton, _info.MessageBoxIcon);
-        }
-    }
-
-    /// <summary>
     /// 等待提示框与提示对话框
     /// </summary>
     public static class MessageShow
