@@ -40,8 +40,8 @@ namespace Alritec.FTaxBase
             DataTable clientDt = this.GetClientCertsTable(this.clientCertsList);
             dgClient.DataSource = clientDt;
 
-            // Selecting row 0 here does not fill the static fields; only a cell click or
-            // checkCertExist does.
+            // Selecting row 0 here does not fill the static fields; a cell click, OK (from the
+            // selected row) or checkCertExist does.
             dgClient.ClearSelection();
             if ((dgClient.Rows != null) && (dgClient.Rows.Count > 0))
             {
@@ -190,10 +190,10 @@ namespace Alritec.FTaxBase
                 return null;
             foreach (CertItemInfo item in clientCertsList)
             {
-                // The item's tax number only has to occur inside xfsh; an empty NSRSBH matches any
-                // xfsh because IndexOf("") is 0. Machine and terminal numbers are compared as
-                // integers after TaxCardTool.ObjectToInt, not as text.
-                if (xfsh.IndexOf(item.NSRSBH) >= 0 &&
+                // The item's tax number only has to occur inside xfsh; a certificate without the
+                // SERVER/CLIENT extension (no tax number) is skipped. Machine and terminal numbers
+                // are compared as integers after TaxCardTool.ObjectToInt, not as text.
+                if (!string.IsNullOrEmpty(item.NSRSBH) && xfsh.IndexOf(item.NSRSBH) >= 0 &&
                     TaxCardTool.ObjectToInt(item.KPJH) == TaxCardTool.ObjectToInt(kpjh) &&
                     TaxCardTool.ObjectToInt(item.ZDHM) == TaxCardTool.ObjectToInt(zdhm))
                 {
@@ -480,6 +480,15 @@ namespace Alritec.FTaxBase
             if (e.ColumnIndex >= 0 && e.RowIndex >= 0)
             {
                 dgClient.Rows[e.RowIndex].Selected = true;
+                ReadSelectedRow();
+            }
+
+        }
+        /// <summary>
+        /// 取所选行的证书信息
+        /// </summary>
+        private void ReadSelectedRow()
+        {
                 // A null cell falls back to DateTime.Now for the dates and "" for the text fields.
                 _ClientQSRQ = (dgClient.SelectedRows[0].Cells["有效期起"].Value == null) ? DateTime.Now :
                               TaxCardTool.ObjectToDateTime(dgClient.SelectedRows[0].Cells["有效期起"].Value);
@@ -489,8 +498,6 @@ namespace Alritec.FTaxBase
                 _ClientKPJH = (dgClient.SelectedRows[0].Cells["开票机号"].Value == null) ? "" : dgClient.SelectedRows[0].Cells["开票机号"].Value.ToString();
                 _ClientZDHM = (dgClient.SelectedRows[0].Cells["终端号码"].Value == null) ? "" : dgClient.SelectedRows[0].Cells["终端号码"].Value.ToString();
                 _ClientXh = (dgClient.SelectedRows[0].Cells["序号"].Value == null) ? "" : dgClient.SelectedRows[0].Cells["序号"].Value.ToString();
-            }
-
         }
         private void dgServer_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
@@ -504,9 +511,12 @@ namespace Alritec.FTaxBase
                 MsgBoxInfo msgBoxInfo1 = new MsgBoxInfo();
                 msgBoxInfo1.MessageBoxButton = System.Windows.Forms.MessageBoxButtons.OK;
                 msgBoxInfo1.MessageBoxIcon = System.Windows.Forms.MessageBoxIcon.Exclamation;
-                // Clicking a blank padding row sets the tax number to "", so this check rejects
-                // it. The check reads the static fields, so values left from an earlier selection
-                // also pass it.
+                // The selected row is taken, however it was chosen (mouse or keyboard). A blank
+                // padding row gives a tax number of "", so this check rejects it.
+                if (dgClient.SelectedRows.Count > 0)
+                {
+                    ReadSelectedRow();
+                }
                 if (dgClient.SelectedRows.Count == 0 || _ClientSH == "" ||
                     _ClientKPJH == "" || _ClientZDHM == "")
                 {
