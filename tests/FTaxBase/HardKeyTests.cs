@@ -9,28 +9,28 @@ using Xunit;
 namespace Tests.FTaxBase
 {
     /// <summary>
-    /// The hard USB key through the ClientLib.dll stand-in (stubs/clientlib), which reads the key's data from the file
-    /// named by CLIENTLIB_DATA. The saved serials (HKCU, Mono's registry) are put back afterwards.
+    /// The hard USB key through the ClientLib.dll stand-in (stubs/clientlib), which reads the key's data from clientlib.txt
+    /// beside it and the library. That file and the saved serials (HKCU, Mono's registry) are put back afterwards.
     /// </summary>
     [Collection("UKey")]
     public class HardKeyTests : IDisposable
     {
         private const string ClientSerial = "6f5e4d3c2b1a";
-        private readonly string _data = Path.GetTempFileName();
+        private readonly string _data = Path.Combine(Path.GetDirectoryName(typeof(KPSUKeyClient).Assembly.Location), "clientlib.txt");
+        private readonly string _savedData;
         private readonly string _savedClient = UKEYClient.ReadRegedit("clientSerial");
         private readonly string _savedServer = UKEYClient.ReadRegedit("serverSerial");
 
         public HardKeyTests()
         {
+            _savedData = File.ReadAllText(_data);
             UKEYClient.WriteRegedit("clientSerial", "");
             UKEYClient.WriteRegedit("serverSerial", "");
-            Environment.SetEnvironmentVariable("CLIENTLIB_DATA", _data);
         }
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("CLIENTLIB_DATA", null);
-            File.Delete(_data);
+            File.WriteAllText(_data, _savedData);
             UKEYClient.WriteRegedit("clientSerial", _savedClient);
             UKEYClient.WriteRegedit("serverSerial", _savedServer);
         }
