@@ -1,6 +1,6 @@
 /* Stand-in for ClientLib.dll, the USB key ("hard certificate") middleware that KPSUKeyClient calls through P/Invoke.
    It holds one key's data, read by client_Init from clientlib.txt beside this library (or the file named by
-   CLIENTLIB_DATA): the client and server certificate serials, "taxno.machine", the terminal number, the version
+   CLIENTLIB_DATA, set before the process starts): the client and server certificate serials, "taxno.machine", the terminal number, the version
    bytes (hex) and a list of functions made to fail. A request is wrapped as its bytes XOR the client serial (cyclic)
    followed by their FNV-1a hash (4 bytes, little-endian). All functions return 0 on success. */
 #define _GNU_SOURCE
