@@ -20,7 +20,7 @@ namespace Tests.FTaxBase
     /// "aica" certificates in CurrentUser\My (Mono's certificate folder), removed afterwards: two with the
     /// SERVER/CLIENT extension and one without.
     /// </summary>
-    [Collection("UKey")]
+    [Collection("TaxCard")]
     public class ClientCertTests : IDisposable
     {
         private readonly X509Certificate2[] _certs;

@@ -12,7 +12,7 @@ namespace Tests.FTaxBase
     /// The hard USB key through the ClientLib.dll stand-in (stubs/clientlib), which reads the key's data from clientlib.txt
     /// beside it and the library. That file and the saved serials (HKCU, Mono's registry) are put back afterwards.
     /// </summary>
-    [Collection("UKey")]
+    [Collection("TaxCard")]
     public class HardKeyTests : IDisposable
     {
         private const string ClientSerial = "6f5e4d3c2b1a";

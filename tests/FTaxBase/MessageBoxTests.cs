@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.FTaxBase
 {
-    [Collection("UKey")]
+    [Collection("TaxCard")]
     public class MessageBoxTests
     {
         private static bool SamePixels(Image image, Icon icon)
