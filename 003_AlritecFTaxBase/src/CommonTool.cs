@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using Alritec.FTaxBase.Synchro;
 
 namespace Alritec.FTaxBase
 {
@@ -11,7 +12,7 @@ namespace Alritec.FTaxBase
     /// </summary>
     public static class CommonTool
     {
-        private static readonly List<InvVolumeApp> _volumns = new List<InvVolumeApp>();
+        private static readonly object _volumnLock = new object();
 
         /// <summary>
         /// 10的n次方，如限额指数4为10000
@@ -118,41 +119,59 @@ namespace Alritec.FTaxBase
             return "";
         }
 
+        /// <summary>
+        /// 本机购入、分配、收回的发票卷记录，存于配置目录（TaxCardOpen所设，未设时为程序目录下的Config）
+        /// </summary>
+        public static string VolumnFile
+        {
+            get { return Path.Combine(TaxPropertyUtil.ConfigPath ?? Path.Combine(GetAppPath("CARD"), "Config"), "Volumns.dat"); }
+        }
+
         public static void AddVolumns(List<InvVolumeApp> volumns)
         {
-            lock (_volumns)
+            lock (_volumnLock)
             {
-                _volumns.AddRange(volumns);
+                List<InvVolumeApp> all = GetVolumns();
+                all.AddRange(volumns);
+                SaveVolumns(all);
             }
         }
 
         /// <summary>
-        /// 从发票卷中分出number份发票
+        /// 从发票卷中分出number份发票：记录中同一卷（代码与起始号相同）的起始号后移、份数减少；没有该卷时先记下
         /// </summary>
         public static void SetVolumnAllot(InvVolumeApp volumn, string invCode, int number)
         {
-            lock (_volumns)
+            lock (_volumnLock)
             {
-                foreach (InvVolumeApp item in _volumns)
+                List<InvVolumeApp> all = GetVolumns();
+                InvVolumeApp item = all.Find(v => v.TypeCode == invCode && v.HeadCode - v.BuyNumber + v.Number == volumn.HeadCode - volumn.BuyNumber + volumn.Number);
+                if (item == null)
                 {
-                    if (item.TypeCode == invCode && item.HeadCode == volumn.HeadCode)
-                    {
-                        item.HeadCode += (uint)number;
-                        item.Number -= (ushort)number;
-                    }
+                    item = (InvVolumeApp)TaxCardTool.Deserialize(TaxCardTool.Serialize(volumn), TransportType.Binary);
+                    all.Add(item);
                 }
+                item.HeadCode += (uint)number;
+                item.Number -= (ushort)number;
+                SaveVolumns(all);
             }
         }
 
         /// <summary>
-        /// 记录的发票卷（副本列表）
+        /// 记录的发票卷（新的列表）
         /// </summary>
         public static List<InvVolumeApp> GetVolumns()
         {
-            lock (_volumns)
+            lock (_volumnLock)
             {
-                return new List<InvVolumeApp>(_volumns);
+                return (TaxCardTool.Deserialize(true, VolumnFile) as List<InvVolumeApp>) ?? new List<InvVolumeApp>();
             }
+        }
+
+        private static void SaveVolumns(List<InvVolumeApp> volumns)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(VolumnFile));
+            TaxCardTool.Serialize(true, VolumnFile, volumns);
         }
     }
 }

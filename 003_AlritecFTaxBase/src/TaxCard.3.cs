@@ -711,8 +711,8 @@ namespace Alritec.FTaxBase
             MessageShow.MsgWait();
             if (RetCode == 0)
             {
-                // The volume record is updated only when exactly three parameters were sent.
-                if (InList.Count == 3)
+                // The volume record is updated when the volume, code and number were sent.
+                if (InList.Count == 4)
                 {
                     CommonTool.SetVolumnAllot(invItem, InvCode, Number);
                 }

@@ -533,7 +533,7 @@ namespace Alritec.FTaxBase
 
         public List<InvVolume> GetInvStockMonthStat(int Year, int Month)
         {
-            if (Month < this.LastRepDateMonth)
+            if (Year < this.LastRepDateYear || (Year == this.LastRepDateYear && Month < this.LastRepDateMonth))
                 throw new ArgumentException("月份不能到上次抄税月之前");
 
             SortedDictionary<string, InvVolume> dict = new SortedDictionary<string, InvVolume>();
@@ -589,7 +589,7 @@ namespace Alritec.FTaxBase
                 InvVolumeApp vol = vols[i];
                 uint endCode = vol.HeadCode - Convert.ToUInt32(vol.BuyNumber) + Convert.ToUInt32(vol.Number);
 
-                string invKey = vol.InvType + vol.TypeCode + "|" + endCode;
+                string invKey = vol.InvType + "#" + vol.TypeCode + "@" + endCode.ToString().PadLeft(8, '0');
                 //有可能此条库存信息的购票日小于想查看的月份
                 if (dict.ContainsKey(invKey))
                 {
@@ -729,7 +729,7 @@ namespace Alritec.FTaxBase
 
         private List<InvVolume> GetInvStockMonthStatY(int Year, int Month)
         {
-            if (Month < this.LastRepDateMonth)
+            if (Year < this.LastRepDateYear || (Year == this.LastRepDateYear && Month < this.LastRepDateMonth))
                 throw new ArgumentException("月份不能到上次抄税月之前");
 
             List<int> periods = this.GetMonthStatPeriod(Year);

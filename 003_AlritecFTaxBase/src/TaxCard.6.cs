@@ -172,7 +172,7 @@ namespace Alritec.FTaxBase
         /// <summary>
         /// BCD码转数字文本，每字节两位，高半字节在前
         /// </summary>
-        private string DecodeBCD(byte[] bcd, int len)
+        internal static string DecodeBCD(byte[] bcd, int len)
         {
             StringBuilder text = new StringBuilder();
             for (int i = 0; i < len; i++)
@@ -185,7 +185,7 @@ namespace Alritec.FTaxBase
         /// <summary>
         /// 压缩的类别代码：5字节去掉首字节高两位标志后的大端整数，补足10位
         /// </summary>
-        private string UnpackTypeCode(byte[] packed)
+        internal static string UnpackTypeCode(byte[] packed)
         {
             long value = packed[0] & 0x3F;
             for (int i = 1; i < 5; i++)
@@ -193,6 +193,15 @@ namespace Alritec.FTaxBase
                 value = (value << 8) | packed[i];
             }
             return value.ToString().PadLeft(10, '0');
+        }
+
+        /// <summary>
+        /// offset起5字节的类别代码：首字节高两位都为1时为压缩形式，否则为BCD码
+        /// </summary>
+        internal static string DecodeTypeCode(byte[] buf, int offset)
+        {
+            byte[] typeCode = CommonTool.GetSubArray(buf, offset, 5);
+            return (typeCode[0] & 0xc0) != 0xc0 ? DecodeBCD(typeCode, 5) : UnpackTypeCode(typeCode);
         }
 
         /// <summary>
@@ -249,11 +258,16 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 设备中第index张发票；本库未接入金税设备，为null
+        /// 设备中最近一次取份数（功能0x04）的那个月的第index张发票（从0起，按开票时间）：
+        /// 设备功能ReadInvoice，应答为InvDetailInfo的XML
         /// </summary>
         private InvDetail GetInvoice(int index)
         {
-            return null;
+            List<string> para = new List<string>();
+            para.Add(index.ToString());
+            byte[] outPara = new byte[_outParaSize];
+            int ret = CallTax(GetParaBuffer((int)DriverFunctionInfoList.ReadInvoice, 0, para), outPara);
+            return ret == 0 ? (InvDetail)TaxCardTool.Deserialize(CommonTool.GetSubArray(outPara, 0, Array.IndexOf(outPara, (byte)0)), 2) : null;
         }
 
         /// <summary>

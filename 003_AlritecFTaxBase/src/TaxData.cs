@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
 using Alritec.FTaxBase.Util.Common;
 using CSInvoice.FTaxBase.Util.Common;
 
@@ -116,25 +113,6 @@ namespace Alritec.FTaxBase
     }
 
     /// <summary>
-    /// 从二进制串行化数据读出同类对象，把各字段复制到target
-    /// </summary>
-    internal static class BinaryCopy
-    {
-        public static void Fill(object target, byte[] buf)
-        {
-            object source;
-            using (MemoryStream stream = new MemoryStream(buf))
-            {
-                source = new BinaryFormatter().Deserialize(stream);
-            }
-            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                field.SetValue(target, field.GetValue(source));
-            }
-        }
-    }
-
-    /// <summary>
     /// 发票卷
     /// </summary>
     [Serializable]
@@ -151,11 +129,27 @@ namespace Alritec.FTaxBase
         public char Status;
 
         /// <summary>
-        /// 由TaxCardTool.Serialize得到的字节还原发票卷
+        /// 由一卷的记录还原发票卷，记录同设备库存中的一卷（PutInvStock）：0-3起始号，4-5剩余份数，
+        /// 6月、8日、10时、12-13年，14-18类别代码（BCD或压缩），19种类，20限额指数，21-24售出日期，
+        /// 25-26购票份数，27状态
         /// </summary>
         public void DeSerialize(byte[] buf)
         {
-            BinaryCopy.Fill(this, buf);
+            HeadCode = BitConverter.ToUInt32(buf, 0);
+            Number = BitConverter.ToUInt16(buf, 4);
+            try
+            {
+                BuyDate = new DateTime(BitConverter.ToUInt16(buf, 12), buf[6], buf[8], buf[10], 0, 0);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+            }
+            TypeCode = TaxCard.DecodeTypeCode(buf, 14);
+            InvType = buf[19];
+            InvLimit = CommonTool.ToPow10(buf[20]);
+            SaledDate = CommonTool.AcqTaxDateTime(buf[21], buf[22], buf[23], buf[24]);
+            BuyNumber = BitConverter.ToUInt16(buf, 25);
+            Status = (char)(buf[27] + (byte)0x36);
         }
     }
 
@@ -325,11 +319,23 @@ namespace CSInvoice.FTaxBase.Util.Common
         public List<NoReadInvStock> ErrInfo = new List<NoReadInvStock>();
 
         /// <summary>
-        /// 由TaxCardTool.Serialize得到的字节还原
+        /// 由记录还原：0种类，1-2未读入卷数，3-4读入卷数，其后每个未读入的卷13字节：
+        /// 0-1错误号，2-6发票代码（同发票卷的类别代码），7-10起始号，11-12份数
         /// </summary>
         public void DeSerialize(byte[] buf)
         {
-            BinaryCopy.Fill(this, buf);
+            Kind = buf[0];
+            InvNoReadNum = BitConverter.ToUInt16(buf, 1);
+            InvSucessReadNum = BitConverter.ToUInt16(buf, 3);
+            for (int offset = 5; offset + 13 <= buf.Length; offset += 13)
+            {
+                NoReadInvStock item = new NoReadInvStock();
+                item.ErrNo = BitConverter.ToUInt16(buf, offset);
+                item.InvCode = TaxCard.DecodeTypeCode(buf, offset + 2);
+                item.InvNo = BitConverter.ToUInt32(buf, offset + 7);
+                item.Count = BitConverter.ToUInt16(buf, offset + 11);
+                ErrInfo.Add(item);
+            }
         }
     }
 }

@@ -82,7 +82,8 @@ namespace Alritec.FTaxBase
     /// </summary>
     public enum DriverFunctionInfoList
     {
-        CleanTheVolume = 0x16
+        CleanTheVolume = 0x16,
+        ReadInvoice = 0x1A
     }
 
     /// <summary>
