@@ -370,10 +370,10 @@ namespace Alritec.FTaxBase
                 if (_retCode == 0)
                 {
                     // An empty DataBuf means empty stock; returning early avoids decoding an empty
-                    // string into a single blank record.
+                    // string into a single blank record, and the cached stock becomes empty too.
                     if (retComand["DataBuf"] == null || retComand["DataBuf"].Length == 0)
                     {
-                        return new List<InvVolumeApp>();
+                        return _invStock = new List<InvVolumeApp>();
                     }
                     byte[] byteDataBuf = TaxCardTool.FromBase64String(retComand["DataBuf"]);
                     string[] byteInvStock = Encoding.GetEncoding("GBK").GetString(byteDataBuf).Split(';');

@@ -97,6 +97,7 @@ namespace KpServer
         public int TBCapacity;
         public List<KindInfo> Kinds = new List<KindInfo>();
         public List<InvoiceRecord> Invoices = new List<InvoiceRecord>();
+        public List<StockVolume> Volumes = new List<StockVolume>();
         public Dictionary<string, string> ExtendParams = new Dictionary<string, string>();
 
         /// <summary>Every key=value line of the data file, in order (repeated keys kept).</summary>
@@ -235,6 +236,10 @@ namespace KpServer
                 else if (line.Key == "Invoice")
                 {
                     device.Invoices.Add(ParseInvoice(line.Value));
+                }
+                else if (line.Key == "Volume")
+                {
+                    device.Volumes.Add(StockVolume.Parse(line.Value));
                 }
             }
             return device;

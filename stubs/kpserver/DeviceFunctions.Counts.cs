@@ -20,6 +20,7 @@ namespace KpServer
             if (call.Params.Count > 0 && call.Params[0] == "OVER")
             {
                 _device.InvEmpty = 1;
+                _device.Volumes.RemoveAll(v => v.InStock);
                 return 0;
             }
             DateTime month;
@@ -35,6 +36,7 @@ namespace KpServer
             {
                 return UnknownFunction;
             }
+            _countedMonth = month;
             BitConverter.GetBytes(CountInvoices(month, call.Params.Count >= 2)).CopyTo(output, 0);
             return 0;
         }

@@ -105,6 +105,8 @@ namespace KpServer
                 case "C008": return C008(id, input);
                 case "C010": return C010(id, input);
                 case "C012": return C012(id, input);
+                case "C014": return C014(id, input);
+                case "C023": return C023(id, input);
                 case "C019": return C019(id, input);
                 case "C003":
                 case "C004":
@@ -113,7 +115,6 @@ namespace KpServer
                 case "C009":
                 case "C011":
                 case "C013":
-                case "C014":
                 case "C015":
                 case "C016":
                 case "C017":
@@ -121,7 +122,6 @@ namespace KpServer
                 case "C020":
                 case "C021":
                 case "C022":
-                case "C023":
                 case "C024":
                 case "C025":
                 case "C026":
@@ -299,6 +299,30 @@ namespace KpServer
         {
             Reply reply = new Reply(id);
             reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            return reply;
+        }
+
+        /// <summary>The invoice stock: DataBuf holds the records of the volumes in stock.</summary>
+        private Reply C014(string id, Dictionary<string, string> input)
+        {
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", DeviceFunctions.Records(_functions.Stock().ConvertAll(_functions.VolumeRecord)));
+            return reply;
+        }
+
+        /// <summary>
+        /// Reads the volumes of the kind Fpzl bought on the net into the stock: InvReadReValueDataBuf
+        /// holds the records of the volumes read, InvStockRepeatDataBuf the kind's read-repeat record.
+        /// </summary>
+        private Reply C023(string id, Dictionary<string, string> input)
+        {
+            int kind = int.Parse(input["Fpzl"]);
+            List<StockVolume> failed;
+            List<StockVolume> read = _functions.TakeIn(v => v.State == "N" && v.Kind == kind, out failed);
+            Reply reply = new Reply(id);
+            reply.Add("InvStockRepeatDataBuf", DeviceFunctions.Records(read.Count + failed.Count == 0
+                ? new List<byte[]>() : new List<byte[]> { _functions.RepeatRecord(kind, read, failed) }));
+            reply.Add("InvReadReValueDataBuf", DeviceFunctions.Records(read.ConvertAll(_functions.VolumeRecord)));
             return reply;
         }
 
