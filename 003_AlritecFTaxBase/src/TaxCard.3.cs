@@ -370,10 +370,10 @@ namespace Alritec.FTaxBase
                 if (_retCode == 0)
                 {
                     // An empty DataBuf means empty stock; returning early avoids decoding an empty
-                    // string into a single blank record.
+                    // string into a single blank record, and the cached stock becomes empty too.
                     if (retComand["DataBuf"] == null || retComand["DataBuf"].Length == 0)
                     {
-                        return new List<InvVolumeApp>();
+                        return _invStock = new List<InvVolumeApp>();
                     }
                     byte[] byteDataBuf = TaxCardTool.FromBase64String(retComand["DataBuf"]);
                     string[] byteInvStock = Encoding.GetEncoding("GBK").GetString(byteDataBuf).Split(';');
@@ -711,8 +711,8 @@ namespace Alritec.FTaxBase
             MessageShow.MsgWait();
             if (RetCode == 0)
             {
-                // The volume record is updated only when exactly three parameters were sent.
-                if (InList.Count == 3)
+                // The volume record is updated when the volume, code and number were sent.
+                if (InList.Count == 4)
                 {
                     CommonTool.SetVolumnAllot(invItem, InvCode, Number);
                 }

@@ -97,6 +97,7 @@ namespace KpServer
         public int TBCapacity;
         public List<KindInfo> Kinds = new List<KindInfo>();
         public List<InvoiceRecord> Invoices = new List<InvoiceRecord>();
+        public List<StockVolume> Volumes = new List<StockVolume>();
         public Dictionary<string, string> ExtendParams = new Dictionary<string, string>();
 
         /// <summary>The card's 16-byte IDEA key (IdeaKey=hex), used by C015; null when the line is missing.</summary>
@@ -239,6 +240,10 @@ namespace KpServer
                 else if (line.Key == "Invoice")
                 {
                     device.Invoices.Add(ParseInvoice(line.Value));
+                }
+                else if (line.Key == "Volume")
+                {
+                    device.Volumes.Add(StockVolume.Parse(line.Value));
                 }
             }
             return device;
