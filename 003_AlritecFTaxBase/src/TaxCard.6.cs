@@ -233,19 +233,37 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 某期的发票份数（设备）；本库未接入金税设备，为0
+        /// 当月某报税期的发票份数：设备功能0x1C，参数为期数，应答0起4字节份数；设备随后按序号读取这些发票（GetInvRoughly）。失败或无数据为-1
         /// </summary>
         private long HistFpNum(int period)
         {
-            return 0;
+            List<string> para = new List<string>();
+            para.Add(period.ToString());
+            _retCode = CallTax(GetParaBuffer(0x1c, 0, para), _OutPara);
+            long count = -1;
+            if (_retCode == 0 && BitConverter.ToUInt32(_OutPara, 0) != 0xffffffff)
+            {
+                count = BitConverter.ToUInt32(_OutPara, 0);
+            }
+            Log.Debug(string.Format("[HistFpNum] 期数{0}，返回码{1}，发票份数{2}", period, _retCode, count));
+            return count;
         }
 
         /// <summary>
-        /// 设备中第index张发票的概要；本库未接入金税设备，为null
+        /// 上次取份数（GetInvCount、GetOffLineInvCount、HistFpNum）所选发票中第index张（从0起）的概要：设备功能0x1D，
+        /// 参数为序号，应答为InvDetailInfo；失败为null
         /// </summary>
         private InvDetail GetInvRoughly(int index)
         {
-            return null;
+            List<string> para = new List<string>();
+            para.Add(index.ToString());
+            _retCode = CallTax(GetParaBuffer(0x1d, 0, para), _OutPara);
+            if (_retCode != 0)
+            {
+                Log.Error("[GetInvRoughly] 序号" + index + "，返回码：" + _retCode);
+                return null;
+            }
+            return (InvDetail)TaxCardTool.Deserialize(CommonTool.GetSubArray(_OutPara, 0, Array.IndexOf(_OutPara, (byte)0)), 2);
         }
 
         /// <summary>
