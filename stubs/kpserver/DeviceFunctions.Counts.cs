@@ -49,7 +49,8 @@ namespace KpServer
             {
                 return NoCount;
             }
-            return (uint)_device.Invoices.FindAll(i => i.Date.Year == month.Year && i.Date.Month == month.Month && (!offLine || i.OffLine)).Count;
+            _selected = _device.Invoices.FindAll(i => i.Date.Year == month.Year && i.Date.Month == month.Month && (!offLine || i.OffLine));
+            return (uint)_selected.Count;
         }
     }
 }

@@ -106,6 +106,7 @@ namespace KpServer
                 case "C010": return C010(id, input);
                 case "C012": return C012(id, input);
                 case "C019": return C019(id, input);
+                case "C024": return C024(id, input);
                 case "C003":
                 case "C004":
                 case "C005":
@@ -122,7 +123,6 @@ namespace KpServer
                 case "C021":
                 case "C022":
                 case "C023":
-                case "C024":
                 case "C025":
                 case "C026":
                 case "C027":
@@ -299,6 +299,41 @@ namespace KpServer
         {
             Reply reply = new Reply(id);
             reply.Add("Jspsj", _device.Clock.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            return reply;
+        }
+
+        /// <summary>
+        /// Amounts of the clock's month per authorised kind: DataBuf = Base64 of
+        /// &lt;InvoiceAmountTypes&gt;&lt;AmountTypeItem&gt;&lt;InvType/&gt;&lt;KPMoney/&gt;&lt;TPMoney/&gt;…, KPMoney the valid
+        /// positive invoices, TPMoney the valid negative (returned) ones as a magnitude.
+        /// </summary>
+        private Reply C024(string id, Dictionary<string, string> input)
+        {
+            DateTime clock = _device.Clock;
+            XmlDocument data = new XmlDocument();
+            XmlElement root = data.CreateElement("InvoiceAmountTypes");
+            data.AppendChild(root);
+            foreach (KindInfo kind in _device.Kinds)
+            {
+                decimal issued = 0, returned = 0;
+                foreach (InvoiceRecord invoice in _device.Invoices.FindAll(i => i.Kind == kind.Code && !i.Cancelled && i.Date.Year == clock.Year && i.Date.Month == clock.Month))
+                {
+                    if (invoice.Amount >= 0)
+                    {
+                        issued += invoice.Amount;
+                    }
+                    else
+                    {
+                        returned -= invoice.Amount;
+                    }
+                }
+                XmlElement item = (XmlElement)root.AppendChild(data.CreateElement("AmountTypeItem"));
+                item.AppendChild(data.CreateElement("InvType")).InnerText = kind.Code.ToString();
+                item.AppendChild(data.CreateElement("KPMoney")).InnerText = issued.ToString("0.00", CultureInfo.InvariantCulture);
+                item.AppendChild(data.CreateElement("TPMoney")).InnerText = returned.ToString("0.00", CultureInfo.InvariantCulture);
+            }
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", Convert.ToBase64String(Encoding.UTF8.GetBytes(data.OuterXml)));
             return reply;
         }
 
