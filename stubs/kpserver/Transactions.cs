@@ -111,6 +111,7 @@ namespace KpServer
                 case "C023": return C023(id, input);
                 case "C019": return C019(id, input);
                 case "C015": return C015(id, input);
+                case "C024": return C024(id, input);
                 case "C003":
                 case "C004":
                 case "C005":
@@ -124,7 +125,6 @@ namespace KpServer
                 case "C020":
                 case "C021":
                 case "C022":
-                case "C024":
                 case "C025":
                 case "C026":
                 case "C027":
@@ -352,6 +352,41 @@ namespace KpServer
             reply.Add("InvStockRepeatDataBuf", DeviceFunctions.Records(read.Count + failed.Count == 0
                 ? new List<byte[]>() : new List<byte[]> { _functions.RepeatRecord(kind, read, failed) }));
             reply.Add("InvReadReValueDataBuf", DeviceFunctions.Records(read.ConvertAll(_functions.VolumeRecord)));
+            return reply;
+        }
+
+        /// <summary>
+        /// Amounts of the clock's month per authorised kind: DataBuf = Base64 of
+        /// &lt;InvoiceAmountTypes&gt;&lt;AmountTypeItem&gt;&lt;InvType/&gt;&lt;KPMoney/&gt;&lt;TPMoney/&gt;…, KPMoney the valid
+        /// positive invoices, TPMoney the valid negative (returned) ones as a magnitude.
+        /// </summary>
+        private Reply C024(string id, Dictionary<string, string> input)
+        {
+            DateTime clock = _device.Clock;
+            XmlDocument data = new XmlDocument();
+            XmlElement root = data.CreateElement("InvoiceAmountTypes");
+            data.AppendChild(root);
+            foreach (KindInfo kind in _device.Kinds)
+            {
+                decimal issued = 0, returned = 0;
+                foreach (InvoiceRecord invoice in _device.Invoices.FindAll(i => i.Kind == kind.Code && !i.Cancelled && i.Date.Year == clock.Year && i.Date.Month == clock.Month))
+                {
+                    if (invoice.Amount >= 0)
+                    {
+                        issued += invoice.Amount;
+                    }
+                    else
+                    {
+                        returned -= invoice.Amount;
+                    }
+                }
+                XmlElement item = (XmlElement)root.AppendChild(data.CreateElement("AmountTypeItem"));
+                item.AppendChild(data.CreateElement("InvType")).InnerText = kind.Code.ToString();
+                item.AppendChild(data.CreateElement("KPMoney")).InnerText = issued.ToString("0.00", CultureInfo.InvariantCulture);
+                item.AppendChild(data.CreateElement("TPMoney")).InnerText = returned.ToString("0.00", CultureInfo.InvariantCulture);
+            }
+            Reply reply = new Reply(id);
+            reply.Add("DataBuf", Convert.ToBase64String(Encoding.UTF8.GetBytes(data.OuterXml)));
             return reply;
         }
 
