@@ -98,11 +98,12 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 程序所在目录
+        /// 开票软件的部署目录（注册表fwkp.exe的Path），未登记时为程序所在目录
         /// </summary>
         public static string GetAppPath(string signDevFlag)
         {
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string path = TaxCardTool.GetAppPath();
+            return string.IsNullOrEmpty(path) ? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) : path;
         }
 
         /// <summary>

@@ -48,11 +48,15 @@ namespace Alritec.FTaxBase.Synchro
         }
 
         /// <summary>
-        /// 压缩税号；压缩算法未知，返回原税号
+        /// 压缩税号：18位统一社会信用代码压为15位（6位地区代码+9位组织机构代码），其它税号不变
         /// </summary>
         public string CompressTaxCode(string taxCode, string regionCode)
         {
-            return taxCode;
+            if (taxCode == null || taxCode.Length != 18)
+            {
+                return taxCode;
+            }
+            return (regionCode != null && regionCode.Length == 6 ? regionCode : taxCode.Substring(2, 6)) + taxCode.Substring(8, 9);
         }
     }
 }

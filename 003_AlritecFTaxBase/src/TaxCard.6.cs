@@ -20,10 +20,25 @@ namespace Alritec.FTaxBase
         /// </summary>
         public bool TaxCardClose()
         {
+            RestoreServerURL();
             _isCardOpen = false;
             _LoginInfo = null;
             _extandParams = new Dictionary<string, string>();
             return true;
+        }
+
+        /// <summary>
+        /// 开卡前的服务器地址：开卡失败或关卡时还原，再次开卡不会重复追加路径
+        /// </summary>
+        private string _baseServerURL;
+
+        private void RestoreServerURL()
+        {
+            if (_baseServerURL != null)
+            {
+                TaxCardTool.SERVERURL = _baseServerURL;
+                _baseServerURL = null;
+            }
         }
 
         /// <summary>

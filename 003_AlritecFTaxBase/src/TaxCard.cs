@@ -287,6 +287,7 @@ namespace Alritec.FTaxBase
         private TaxCard(CTaxCardType CardType)
         {
             Log.Debug("TaxCard构造函数调用");
+            _taxCardType = CardType;
             if (_extandParams == null)
             {
                 _extandParams = new Dictionary<string, string>();
@@ -751,6 +752,7 @@ namespace Alritec.FTaxBase
                     Log.Info("[C001]金税盘开卡，无需重复开卡。");
                     return true;
                 }
+                _baseServerURL = ServerURL;
                 _retCode = 90044;
                 _ErrorCode = GetErrorCode(_retCode);
                 string[] dat = null;
@@ -1060,6 +1062,10 @@ namespace Alritec.FTaxBase
                 //等待，避免并发执行时出错
                 Thread.Sleep(100);
                 MessageShow.MsgWait();
+                if (!_isCardOpen)
+                {
+                    RestoreServerURL();
+                }
             }
         }
 

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace Alritec.FTaxBase.ClientCerts
@@ -58,27 +61,36 @@ namespace Alritec.FTaxBase.ClientCerts
         }
 
         /// <summary>
-        /// 无证书设备时由程序集目录下的ukey.dat取身份，内容为一行：税号#服务器号#终端号#起始日期#截止日期
+        /// 无证书设备时由程序集目录下的证书文件ukey.dat取身份：扩展中的"SERVER:税号.服务器号)"、"CLIENT:终端号)"与证书有效期
         /// </summary>
         public static bool ConnectNoKey()
         {
             string file = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ukey.dat");
-            if (!File.Exists(file))
+            try
             {
-                return false;
+                X509Certificate2 cert = new X509Certificate2(file);
+                foreach (X509Extension extension in cert.Extensions)
+                {
+                    string msg = Encoding.GetEncoding("GBK").GetString(extension.RawData);
+                    Match server = Regex.Match(msg, @"SERVER:([^.]*)\.([^)]*)\)");
+                    Match client = Regex.Match(msg, @"CLIENT:([^)]*)\)");
+                    if (server.Success && client.Success)
+                    {
+                        Nsrsbh = server.Groups[1].Value;
+                        Fwqh = TaxCardTool.ObjectToInt(server.Groups[2].Value);
+                        Zdh = TaxCardTool.ObjectToInt(client.Groups[1].Value);
+                        ClientQSRQ = cert.NotBefore;
+                        ClientQSRZ = cert.NotAfter;
+                        return true;
+                    }
+                }
+                Log.Error("ukey.dat证书中没有税号与终端号");
             }
-            string[] dat = File.ReadAllText(file).Trim().Split('#');
-            DateTime qsrq, qsrz;
-            if (dat.Length != 5 || !int.TryParse(dat[1], out Fwqh) || !int.TryParse(dat[2], out Zdh)
-                || !DateTime.TryParse(dat[3], out qsrq) || !DateTime.TryParse(dat[4], out qsrz))
+            catch (Exception ex)
             {
-                Log.Error("ukey.dat格式错误");
-                return false;
+                Log.Error("ukey.dat证书读取失败：" + ex.Message);
             }
-            Nsrsbh = dat[0].Trim();
-            ClientQSRQ = qsrq;
-            ClientQSRZ = qsrz;
-            return true;
+            return false;
         }
     }
 }
