@@ -10,6 +10,8 @@ using Xunit;
 
 namespace Tests.FTaxBase
 {
+    // Sets TaxCardTool.SERVERURL, writes ..\Bin\proxy.xml and makes forms: shares TaxCard's collection.
+    [Collection("TaxCard")]
     public class FTaxBaseJobTests
     {
         private static string LibraryDir

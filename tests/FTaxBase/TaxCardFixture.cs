@@ -1,6 +1,7 @@
 // Shared fixture for every TaxCard test against the KpServer stand-in (stubs/kpserver).
 // TaxCard is a process-wide singleton, so every test class that touches it joins the one
-// collection "TaxCard" (never run in parallel) and takes the fixture in its constructor:
+// collection "TaxCard" (never run in parallel) and takes the fixture in its constructor. So does any
+// test that changes what TaxCard reads process-wide (TaxCardTool.SERVERURL, ..\Bin\proxy.xml, forms):
 //
 //   [Collection("TaxCard")]
 //   public class MyJobTests
