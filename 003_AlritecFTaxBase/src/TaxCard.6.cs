@@ -20,7 +20,11 @@ namespace Alritec.FTaxBase
         /// </summary>
         public bool TaxCardClose()
         {
-            RestoreServerURL();
+            if (_baseServerURL != null)
+            {
+                TaxCardTool.SERVERURL = _baseServerURL;
+                _baseServerURL = null;
+            }
             _isCardOpen = false;
             _LoginInfo = null;
             _extandParams = new Dictionary<string, string>();
@@ -28,18 +32,9 @@ namespace Alritec.FTaxBase
         }
 
         /// <summary>
-        /// 开卡前的服务器地址：开卡失败或关卡时还原，再次开卡不会重复追加路径
+        /// 开卡前的服务器地址：关卡（开卡失败时也关卡）时还原，再次开卡不会重复追加路径
         /// </summary>
         private string _baseServerURL;
-
-        private void RestoreServerURL()
-        {
-            if (_baseServerURL != null)
-            {
-                TaxCardTool.SERVERURL = _baseServerURL;
-                _baseServerURL = null;
-            }
-        }
 
         /// <summary>
         /// 错误码文本 TCD_返回码_功能号

@@ -1064,7 +1064,7 @@ namespace Alritec.FTaxBase
                 MessageShow.MsgWait();
                 if (!_isCardOpen)
                 {
-                    RestoreServerURL();
+                    TaxCardClose();
                 }
             }
         }
