@@ -191,9 +191,10 @@ namespace Alritec.FTaxBase
             foreach (CertItemInfo item in clientCertsList)
             {
                 // The item's tax number only has to occur inside xfsh; an empty NSRSBH matches any
-                // xfsh because IndexOf("") is 0. Machine and terminal numbers are compared as
-                // integers after TaxCardTool.ObjectToInt, not as text.
-                if (xfsh.IndexOf(item.NSRSBH) >= 0 &&
+                // xfsh because IndexOf("") is 0, a certificate without the extension (null) none.
+                // Machine and terminal numbers are compared as integers after
+                // TaxCardTool.ObjectToInt, not as text.
+                if (item.NSRSBH != null && xfsh.IndexOf(item.NSRSBH) >= 0 &&
                     TaxCardTool.ObjectToInt(item.KPJH) == TaxCardTool.ObjectToInt(kpjh) &&
                     TaxCardTool.ObjectToInt(item.ZDHM) == TaxCardTool.ObjectToInt(zdhm))
                 {
