@@ -20,11 +20,21 @@ namespace Alritec.FTaxBase
         /// </summary>
         public bool TaxCardClose()
         {
+            if (_baseServerURL != null)
+            {
+                TaxCardTool.SERVERURL = _baseServerURL;
+                _baseServerURL = null;
+            }
             _isCardOpen = false;
             _LoginInfo = null;
             _extandParams = new Dictionary<string, string>();
             return true;
         }
+
+        /// <summary>
+        /// 开卡前的服务器地址：关卡（开卡失败时也关卡）时还原，再次开卡不会重复追加路径
+        /// </summary>
+        private string _baseServerURL;
 
         /// <summary>
         /// 错误码文本 TCD_返回码_功能号

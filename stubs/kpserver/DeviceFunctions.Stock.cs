@@ -53,8 +53,6 @@ namespace KpServer
     {
         /// <summary>The device's code for a volume index outside the stock or an allotment the volume cannot give.</summary>
         public const int NoSuchVolume = 3;
-        /// <summary>The device's code for an invoice index outside the month last counted.</summary>
-        public const int NoSuchInvoice = 4;
         /// <summary>The error number of a volume not read because the stock already holds it.</summary>
         public const ushort VolumeRepeated = 1;
 
