@@ -29,7 +29,7 @@ namespace Tests.FTaxBase
                 Assert.Equal(-1, card.GetInvCount(2027, 1));
                 Assert.Equal(1, card.GetOffLineInvCount(2026, 12));
                 Assert.Equal(0, card.GetOffLineInvCount(2026, 11));
-                Assert.Equal(2, card.GetCurInvCount());
+                Assert.Equal(3, card.GetCurInvCount()); // a commerce card (the fixture's type) counts its history month
                 Assert.Equal(3, card.GetHistInvCount());
                 List<int> months = card.GetHistMonInvCount();
                 Assert.Equal(13, months.Count);

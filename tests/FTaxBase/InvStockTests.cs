@@ -142,7 +142,7 @@ namespace Tests.FTaxBase
             }
         }
 
-        [Fact(Skip = "TaxCard's constructor ignores its card type (_taxCardType stays tctIDCard), so InvAllot never sends the volume, code and number")]
+        [Fact]
         public void InvAllotGivesPartOfAVolume()
         {
             using (KpServer server = new KpServer(kp.DeviceText))
