@@ -46,30 +46,17 @@ namespace Tests.FTaxBase
         public void IdeaEncryptIsTheCardsEncryptionAndNullOnServerError()
         {
             byte[] plain = Encoding.ASCII.GetBytes("110020413001200");
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 Assert.Equal(Encrypt(CardKey, plain), card.IDEAEncrypt(plain));
                 Assert.Equal(Gb.GetString(Encrypt(CardKey, Gb.GetBytes("发票"))), card.IDEAEncrypt("发票"));
-            }
-            finally
+            });
+            kp.WithCard(kp.DeviceText.Replace("IdeaKey=", "#IdeaKey="), card =>
             {
-                kp.Close();
-            }
-            using (KpServer server = new KpServer(kp.DeviceText.Replace("IdeaKey=", "#IdeaKey=")))
-            {
-                card = kp.Open(server);
-                try
-                {
-                    Assert.Null(card.IDEAEncrypt(plain));
-                    Assert.Null(card.IDEAEncrypt("发票"));
-                    Assert.Equal(10015, card.RetCode);
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                Assert.Null(card.IDEAEncrypt(plain));
+                Assert.Null(card.IDEAEncrypt("发票"));
+                Assert.Equal(10015, card.RetCode);
+            });
         }
 
         [Fact]
@@ -89,17 +76,12 @@ namespace Tests.FTaxBase
             blocks.CopyTo(cipher, 0);
             cipher[blocks.Length] = (byte)(blocks.Length / 8);
             cipher[blocks.Length + 1] = cipher[blocks.Length + 2] = (byte)' ';
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 Assert.Equal(text, card.DBDecrypt("031100204130", 12001, cipher));
                 List<byte[]> list = new List<byte[]> { cipher, new byte[0], Gb.GetBytes("明文 text") };
                 Assert.Equal(new[] { text, "", "明文 text" }, card.XXFPDecrypt("1100204130", 12001, list));
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
@@ -110,19 +92,14 @@ namespace Tests.FTaxBase
             {
                 Array.Copy(sha.ComputeHash(Encoding.GetEncoding("GBK").GetBytes(kp.TaxCode)), expected, 9);
             }
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 byte[] hash;
                 Assert.Equal("0000", card.Get9BitHashTaxCode(out hash));
                 Assert.Equal(expected, hash);
                 Assert.Equal(expected, card.Get9BitHashTaxCode());
                 Assert.Equal(Convert.ToBase64String(expected), card.GetHashTaxCode());
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
     }
 }

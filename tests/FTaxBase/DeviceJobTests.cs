@@ -20,8 +20,7 @@ namespace Tests.FTaxBase
         [Fact]
         public void InvoiceCountsFromIssuedInvoices()
         {
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 Assert.Equal(3, card.GetInvCount(2026, 11));
                 Assert.Equal(2, card.GetInvCount(12));
@@ -34,11 +33,7 @@ namespace Tests.FTaxBase
                 List<int> months = card.GetHistMonInvCount();
                 Assert.Equal(13, months.Count);
                 Assert.Equal(new[] { 2, 3, 0 }, months.GetRange(0, 3));
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
@@ -67,21 +62,13 @@ namespace Tests.FTaxBase
         [Fact]
         public void TBRegisterRegistersOnce()
         {
-            using (KpServer server = new KpServer(kp.DeviceText))
+            kp.WithCard(kp.DeviceText, card =>
             {
-                TaxCard card = kp.Open(server);
-                try
-                {
-                    Assert.Equal(0, card.StateInfo.TBRegFlag);
-                    Assert.Equal(RegResult.success, card.TBRegister());
-                    Assert.Equal(1, card.StateInfo.TBRegFlag);
-                    Assert.Equal(RegResult.hasReged, card.TBRegister());
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                Assert.Equal(0, card.StateInfo.TBRegFlag);
+                Assert.Equal(RegResult.success, card.TBRegister());
+                Assert.Equal(1, card.StateInfo.TBRegFlag);
+                Assert.Equal(RegResult.hasReged, card.TBRegister());
+            });
         }
 
         [Theory]
@@ -89,40 +76,24 @@ namespace Tests.FTaxBase
         [InlineData("CompressCode=", false)]
         public void CheckIsSelfComparesTheDiskIdentity(string compressCode, bool expected)
         {
-            using (KpServer server = new KpServer(kp.DeviceText.Replace("CompressCode=110108MA00KPS01", compressCode)))
+            kp.WithCard(kp.DeviceText.Replace("CompressCode=110108MA00KPS01", compressCode), card =>
             {
-                TaxCard card = kp.Open(server);
-                try
-                {
-                    Assert.Equal(expected, card.CheckIsSelf());
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                Assert.Equal(expected, card.CheckIsSelf());
+            });
         }
 
         [Fact]
         public void StateDriverAndStoreJobs()
         {
-            using (KpServer server = new KpServer(kp.DeviceText))
+            kp.WithCard(kp.DeviceText, card =>
             {
-                TaxCard card = kp.Open(server);
-                try
-                {
-                    Assert.Equal(DrvState.dsOpen, card.GetDriverState());
-                    TaxStateInfo state = card.GetStateInfo();
-                    Assert.Equal(new ushort[] { 1, 0, 3, 2, 32 }, new[] { state.IsMainMachine, state.MachineNumber, state.MajorVersion, state.MinorVersion, state.LockedDays });
-                    Assert.False(card.UKeyCSQry());
-                    card.ClearInvStore();
-                    Assert.Equal(0, card.RetCode);
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                Assert.Equal(DrvState.dsOpen, card.GetDriverState());
+                TaxStateInfo state = card.GetStateInfo();
+                Assert.Equal(new ushort[] { 1, 0, 3, 2, 32 }, new[] { state.IsMainMachine, state.MachineNumber, state.MajorVersion, state.MinorVersion, state.LockedDays });
+                Assert.False(card.UKeyCSQry());
+                card.ClearInvStore();
+                Assert.Equal(0, card.RetCode);
+            });
         }
     }
 }

@@ -12,14 +12,12 @@
 //       [Fact]
 //       public void Job()
 //       {
-//           TaxCard card = kp.Open();          // opened as kp.Identity against kp.Server
-//           try { ... } finally { kp.Close(); }
+//           kp.WithCard(null, card => { ... });   // opened as kp.Identity against kp.Server, closed after
 //       }
 //   }
 //
-// kp.Server runs stubs/kpserver/device.txt. A test needing another device state starts its own:
-//   using (KpServer server = new KpServer(kp.DeviceText.Replace("Clock=2026-12-14 09:30:00", "Clock=…")))
-//   { TaxCard card = kp.Open(server); ... kp.Close(); }
+// kp.Server runs stubs/kpserver/device.txt. A test needing another device state gives its own text
+// (WithCard starts a KpServer on it): kp.WithCard(kp.DeviceText.Replace("Clock=2026-12-14 09:30:00", "Clock=…"), card => { ... });
 // kp.Identity is "PRINTER#<TaxCode>#<Machine>#<Terminal>" of device.txt; the fixture puts the
 // matching "aica" certificate (SERVER:/CLIENT: extension, valid 2020–2040, made by openssl) into
 // Mono's CurrentUser\My store and removes it at dispose. MakeCertificate/AddCertificate make others.
@@ -235,6 +233,23 @@ namespace Tests.FTaxBase
         public void Close()
         {
             TaxCard.CreateInstance(CTaxCardType.tctBizCommerce).TaxCardClose();
+        }
+
+        /// <summary>Opens the card against a KpServer of its own running deviceText (null: against Server), runs the job, closes the card and stops that server.</summary>
+        public void WithCard(string deviceText, Action<TaxCard> job)
+        {
+            using (KpServer own = deviceText == null ? null : new KpServer(deviceText))
+            {
+                TaxCard card = Open(own);
+                try
+                {
+                    job(card);
+                }
+                finally
+                {
+                    Close();
+                }
+            }
         }
 
         public void Dispose()

@@ -36,110 +36,73 @@ namespace Tests.FTaxBase
         [Fact]
         public void TaxReportWritesTheCardsAndMovesTheDatesOn()
         {
-            using (KpServer server = new KpServer(InJanuary(ThreeUnreportedTwoACard)))
+            kp.WithCard(InJanuary(ThreeUnreportedTwoACard), card =>
             {
-                TaxCard card = kp.Open(server);
-                try
-                {
-                    TaxReportResult result;
-                    Assert.Equal(RepResult.rrNextCard, card.TaxReport(12, 0, 0, out result));
-                    Assert.Equal(RepResult.rrSuccess, card.TaxReport(12, 0, 0, out result));
-                    Assert.Equal(RepResult.rrSuccess, card.TaxReport(12, 51, 51, out result));
-                    Assert.Equal(new DateTime(2027, 2, 1), card.RepDate);
-                    Assert.Equal(new DateTime(2027, 1, 5), card.LastRepDate.Date);
-                    Assert.Equal("2027-02-01", card.StateInfo[InvoiceType.Electronic].NextRepDate);
-                    Assert.StartsWith("2027-01-05", card.StateInfo[InvoiceType.Electronic].LastRepDate);
-                    Assert.Equal(RepResult.rrFault, card.TaxReport(12, 11, 11, out result));
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                TaxReportResult result;
+                Assert.Equal(RepResult.rrNextCard, card.TaxReport(12, 0, 0, out result));
+                Assert.Equal(RepResult.rrSuccess, card.TaxReport(12, 0, 0, out result));
+                Assert.Equal(RepResult.rrSuccess, card.TaxReport(12, 51, 51, out result));
+                Assert.Equal(new DateTime(2027, 2, 1), card.RepDate);
+                Assert.Equal(new DateTime(2027, 1, 5), card.LastRepDate.Date);
+                Assert.Equal("2027-02-01", card.StateInfo[InvoiceType.Electronic].NextRepDate);
+                Assert.StartsWith("2027-01-05", card.StateInfo[InvoiceType.Electronic].LastRepDate);
+                Assert.Equal(RepResult.rrFault, card.TaxReport(12, 11, 11, out result));
+            });
         }
 
         [Fact]
         public void RemoteRepReturnsTheReportAndRefreshesStateAndPeriods()
         {
-            using (KpServer server = new KpServer(InJanuary()))
+            kp.WithCard(InJanuary(), card =>
             {
-                TaxCard card = kp.Open(server);
-                try
-                {
-                    Assert.Equal(1, card.StateInfo.IsRepReached);
-                    DateTime start, end;
-                    byte[] data = card.RemoteRep(0, out start, out end);
-                    Assert.Equal(0, card.RetCode);
-                    Assert.Equal("0|1100204130|00012003|2026-12-08 11:30:00|3000.00|390.00|13|0|12", Encoding.GetEncoding("GBK").GetString(data));
-                    Assert.Equal(new DateTime(2026, 12, 2, 10, 15, 0), start);
-                    Assert.Equal(new DateTime(2027, 1, 5), end.Date);
-                    Assert.Equal(0, card.StateInfo.IsRepReached);
-                    Assert.Equal(new DateTime(2027, 1, 5), card.LastRepDate.Date);
-                    Assert.Equal(new List<int> { 11, 12, 1 }, card.GetPeriodCount(0));
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                Assert.Equal(1, card.StateInfo.IsRepReached);
+                DateTime start, end;
+                byte[] data = card.RemoteRep(0, out start, out end);
+                Assert.Equal(0, card.RetCode);
+                Assert.Equal("0|1100204130|00012003|2026-12-08 11:30:00|3000.00|390.00|13|0|12", Encoding.GetEncoding("GBK").GetString(data));
+                Assert.Equal(new DateTime(2026, 12, 2, 10, 15, 0), start);
+                Assert.Equal(new DateTime(2027, 1, 5), end.Date);
+                Assert.Equal(0, card.StateInfo.IsRepReached);
+                Assert.Equal(new DateTime(2027, 1, 5), card.LastRepDate.Date);
+                Assert.Equal(new List<int> { 11, 12, 1 }, card.GetPeriodCount(0));
+            });
         }
 
         [Fact]
         public void TaxTotalFollowsTheDevicesTotalFlag()
         {
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 // Before the report date the device answers flag 17: a prompt, then rrFault.
                 RepResult total = RepResult.rrSuccess;
                 Assert.Equal(1, ClosingDialogs(() => total = card.TaxTotal()));
                 Assert.Equal(RepResult.rrFault, total);
-            }
-            finally
+            });
+            kp.WithCard(InJanuary("WithChild=0", "WithChild=2"), card =>
             {
-                kp.Close();
-            }
-            using (KpServer server = new KpServer(InJanuary("WithChild=0", "WithChild=2")))
-            {
-                card = kp.Open(server);
-                try
-                {
-                    Assert.Equal(RepResult.rrNextCard, card.TaxTotal());
-                    Assert.Equal(RepResult.rrSuccess, card.TaxTotal());
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                Assert.Equal(RepResult.rrNextCard, card.TaxTotal());
+                Assert.Equal(RepResult.rrSuccess, card.TaxTotal());
+            });
         }
 
         [Fact]
         public void RemoteClearCardClearsTheKindAndTheUnfinishedReport()
         {
-            using (KpServer server = new KpServer(InJanuary(ThreeUnreportedTwoACard).Replace("Clock=2027-01-05", "Clock=2027-01-20")))
+            kp.WithCard(InJanuary(ThreeUnreportedTwoACard).Replace("Clock=2027-01-05", "Clock=2027-01-20"), card =>
             {
-                TaxCard card = kp.Open(server);
-                try
-                {
-                    TaxReportResult result;
-                    Assert.Equal(RepResult.rrNextCard, card.TaxReport(12, 0, 0, out result));
-                    InvTypeInfo electronic = card.StateInfo[InvoiceType.Electronic];
-                    Assert.Equal(new[] { 1, 1 }, new int[] { electronic.IsRepTime, electronic.IsLockTime });
-                    card.RemoteClearCard("", 51);
-                    Assert.Equal(0, card.RetCode);
-                    electronic = card.GetStateInfo()[InvoiceType.Electronic];
-                    Assert.Equal(new[] { 0, 0 }, new int[] { electronic.IsRepTime, electronic.IsLockTime });
-                    Assert.Equal("2027-02-15", electronic.LockedDate);
-                    Assert.Equal(1, card.StateInfo.IsLockReached);
-                    // ClearDevice dropped the report left on its first card: it starts again.
-                    Assert.Equal(RepResult.rrNextCard, card.TaxReport(12, 0, 0, out result));
-                }
-                finally
-                {
-                    kp.Close();
-                }
-            }
+                TaxReportResult result;
+                Assert.Equal(RepResult.rrNextCard, card.TaxReport(12, 0, 0, out result));
+                InvTypeInfo electronic = card.StateInfo[InvoiceType.Electronic];
+                Assert.Equal(new[] { 1, 1 }, new int[] { electronic.IsRepTime, electronic.IsLockTime });
+                card.RemoteClearCard("", 51);
+                Assert.Equal(0, card.RetCode);
+                electronic = card.GetStateInfo()[InvoiceType.Electronic];
+                Assert.Equal(new[] { 0, 0 }, new int[] { electronic.IsRepTime, electronic.IsLockTime });
+                Assert.Equal("2027-02-15", electronic.LockedDate);
+                Assert.Equal(1, card.StateInfo.IsLockReached);
+                // ClearDevice dropped the report left on its first card: it starts again.
+                Assert.Equal(RepResult.rrNextCard, card.TaxReport(12, 0, 0, out result));
+            });
         }
 
         [Theory]
@@ -148,30 +111,20 @@ namespace Tests.FTaxBase
         [InlineData(99, new int[0])]
         public void GetPeriodCountAfterOpenGivesTheLoginPeriods(int kind, int[] periods)
         {
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 Assert.Equal(new List<int>(periods), card.GetPeriodCount(kind));
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
         public void WithoutAReportingDiskThereIsNoReportStatus()
         {
-            TaxCard card = kp.Open();
-            try
+            kp.WithCard(null, card =>
             {
                 Assert.Equal("", card.CheckTB2Status());
                 Assert.False(card.UKeyCSQry());
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         /// <summary>Runs the action and closes each modal dialog it shows (a WinForms timer on this thread); returns how many it closed.</summary>
