@@ -1,39 +1,28 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Alritec.FTaxBase;
 using Xunit;
 
 namespace Tests.FTaxBase
 {
-    /// <summary>
-    /// device.txt with the card's first month March 2026 and a negative (returned) invoice of kind 0
-    /// in December: November holds kind 0 1000 at 13 % and 2000 at 9 %, kind 2 500 at 6 % voided;
-    /// December (the clock's month) kind 0 3000 at 13 % and -1000 at 13 %, kind 2 800 at 6 %.
-    /// </summary>
-    public class StatisticsServer : IDisposable
-    {
-        public readonly KpServer Server = new KpServer(File.ReadAllText(Path.Combine(KpServer.StubDir, "device.txt"))
-            .Replace("CardBeginDate=20200115", "CardBeginDate=20260315")
-            + "\nInvoice=0|1100204130|00012004|2026-12-12 09:00:00|-1000.00|-130.00|13|0|12\n");
-
-        public void Dispose()
-        {
-            Server.Dispose();
-        }
-    }
-
     /// <summary>Statistics jobs (issue 8) through TaxCard against the KpServer stand-in.</summary>
     [Collection("TaxCard")]
-    public class StatisticsTests : IClassFixture<StatisticsServer>
+    public class StatisticsTests
     {
         private readonly TaxCardFixture kp;
-        private readonly KpServer server;
 
-        public StatisticsTests(TaxCardFixture kp, StatisticsServer statistics)
+        /// <summary>
+        /// device.txt with the card's first month March 2026 and a negative (returned) invoice of kind 0
+        /// in December: November holds kind 0 1000 at 13 % and 2000 at 9 %, kind 2 500 at 6 % voided;
+        /// December (the clock's month) kind 0 3000 at 13 % and -1000 at 13 %, kind 2 800 at 6 %.
+        /// </summary>
+        private readonly string device;
+
+        public StatisticsTests(TaxCardFixture kp)
         {
             this.kp = kp;
-            server = statistics.Server;
+            device = kp.DeviceText.Replace("CardBeginDate=20200115", "CardBeginDate=20260315")
+                + "\nInvoice=0|1100204130|00012004|2026-12-12 09:00:00|-1000.00|-130.00|13|0|12\n";
         }
 
         private static uint[] Counts(InvAmountTaxStati kind)
@@ -44,8 +33,7 @@ namespace Tests.FTaxBase
         [Fact]
         public void MonthStatisticsSumTheInvoicesPerKindAndTaxClass()
         {
-            TaxCard card = kp.Open(server);
-            try
+            kp.WithCard(device, card =>
             {
                 TaxStatisData november = card.GetMonthStatistics(2026, 11, 0);
                 Assert.Equal(new uint[] { 2, 0, 0, 0 }, Counts(november[0]));
@@ -62,18 +50,13 @@ namespace Tests.FTaxBase
                 Assert.Equal(1000, december[0].TaxClass13.XXFSJE);
                 Assert.Equal(2000, december[0].Total.SJXSJE);
                 Assert.Equal(new uint[] { 0, 0, 0, 0 }, Counts(card.GetMonthStatistics(2026, 12, 11)[0]));
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
         public void YearStatisticsAddUpEachKindsMonths()
         {
-            TaxCard card = kp.Open(server);
-            try
+            kp.WithCard(device, card =>
             {
                 TaxStatisData year = card.GetYearStatistics(2026, 11, 12);
                 TaxStatisData november = card.GetMonthStatistics(2026, 11, 0), december = card.GetMonthStatistics(2026, 12, 0);
@@ -90,59 +73,40 @@ namespace Tests.FTaxBase
                 }
                 Assert.Equal(5000, year[0].Total.SJXSJE);
                 Assert.Equal(500, year[1].Total.XXZFJE);
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
         public void HistoryMonthsRunFromTheCardsFirstMonthToTheClock()
         {
-            TaxCard card = kp.Open(server);
-            try
+            kp.WithCard(device, card =>
             {
                 Assert.Equal(new List<int> { 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, card.GetMonthStatPeriod(2026));
                 Assert.Empty(card.GetMonthStatPeriod(2027));
                 Assert.Equal(5, card.AcqTaxHistStaticsInfo(11, 2026).Count);
                 Assert.Equal(0, card.RetCode);
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
         public void MonthTaxIsTheSpecialKindsNetAmountAndTax()
         {
-            TaxCard card = kp.Open(server);
-            try
+            kp.WithCard(device, card =>
             {
                 Assert.Equal("3000,310", card.AcqMonthTax(2026, 11));
                 Assert.Equal("2000,260", card.AcqMonthTax(2026, 12));
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         [Fact]
         public void InvMonthAmountGivesTheMonthsIssuedAndReturnedAmountsPerKind()
         {
-            TaxCard card = kp.Open(server);
-            try
+            kp.WithCard(device, card =>
             {
                 List<InvoiceAmountType> amounts = card.GetInvMonthAmount();
                 Assert.Equal(new[] { "0:3000.00:1000.00", "2:800.00:0.00", "51:0.00:0.00" },
                     amounts.ConvertAll(a => a.InvType + ":" + a.KPMoney + ":" + a.TPMoney).ToArray());
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
 
         /// <summary>A month after the clock's (the device's end of history) and one before the card's first month.</summary>
@@ -151,8 +115,7 @@ namespace Tests.FTaxBase
         [InlineData(2026, 1)]
         public void AMonthTheDeviceDoesNotHoldGivesEmptyResults(int year, int month)
         {
-            TaxCard card = kp.Open(server);
-            try
+            kp.WithCard(device, card =>
             {
                 Assert.Equal("", card.AcqMonthTax(year, month));
                 TaxStatisData history = card.AcqTaxHistStaticsInfo(month, year);
@@ -165,11 +128,7 @@ namespace Tests.FTaxBase
                         Assert.Equal(0, data[kind].Total.XXZSJE);
                     }
                 }
-            }
-            finally
-            {
-                kp.Close();
-            }
+            });
         }
     }
 }
