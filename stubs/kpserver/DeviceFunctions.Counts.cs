@@ -36,7 +36,6 @@ namespace KpServer
             {
                 return UnknownFunction;
             }
-            _countedMonth = month;
             BitConverter.GetBytes(CountInvoices(month, call.Params.Count >= 2)).CopyTo(output, 0);
             return 0;
         }
@@ -52,6 +51,7 @@ namespace KpServer
                 return NoCount;
             }
             _selected = _device.Invoices.FindAll(i => i.Date.Year == month.Year && i.Date.Month == month.Month && (!offLine || i.OffLine));
+            _selected.Sort((a, b) => a.Date.CompareTo(b.Date));
             return (uint)_selected.Count;
         }
     }

@@ -17,7 +17,7 @@ namespace KpServer
         /// <summary>The device's code for an invoice index outside the selection.</summary>
         public const int NoSuchInvoice = 85;
 
-        /// <summary>The invoices the last count (0x04, 0x1C) selected; 0x1D reads them by index.</summary>
+        /// <summary>The invoices the last count (0x04, by date; 0x1C) selected; 0x1A and 0x1D read them by index.</summary>
         private List<InvoiceRecord> _selected = new List<InvoiceRecord>();
 
         /// <summary>

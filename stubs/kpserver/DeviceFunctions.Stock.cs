@@ -56,9 +56,6 @@ namespace KpServer
         /// <summary>The error number of a volume not read because the stock already holds it.</summary>
         public const ushort VolumeRepeated = 1;
 
-        /// <summary>The month of the last count (function 0x04); 0x1A reads its invoices.</summary>
-        private DateTime _countedMonth;
-
         /// <summary>The volumes in stock, in data file order (the order of C014 and of the volume indexes).</summary>
         public List<StockVolume> Stock()
         {
@@ -249,17 +246,15 @@ namespace KpServer
             return 0;
         }
 
-        /// <summary>0x1A (index): the index-th invoice (from 0, by date) of the month last counted, as InvDetailInfo XML.</summary>
+        /// <summary>0x1A (index): the index-th invoice (from 0, by date) of the last count's selection, as InvDetailInfo XML.</summary>
         private int Fn1A(DeviceCall call, byte[] output)
         {
-            List<InvoiceRecord> invoices = _device.Invoices.FindAll(i => i.Date.Year == _countedMonth.Year && i.Date.Month == _countedMonth.Month);
-            invoices.Sort((a, b) => a.Date.CompareTo(b.Date));
             int index = int.Parse(call.Params[0]);
-            if (index < 0 || index >= invoices.Count)
+            if (index < 0 || index >= _selected.Count)
             {
                 return NoSuchInvoice;
             }
-            InvoiceRecord invoice = invoices[index];
+            InvoiceRecord invoice = _selected[index];
             string detail = "<InvDetailInfo><InvType>" + invoice.Kind + "</InvType><TypeCode>" + invoice.TypeCode + "</TypeCode><InvNo>"
                 + uint.Parse(invoice.Number) + "</InvNo><CancelFlag>" + (invoice.Cancelled ? 1 : 0) + "</CancelFlag><Amount>"
                 + invoice.Amount.ToString(CultureInfo.InvariantCulture) + "</Amount><Tax>" + invoice.Tax.ToString(CultureInfo.InvariantCulture)
