@@ -1244,6 +1244,8 @@ namespace Alritec.FTaxBase
                 _retCode = CallTax(InPara, _OutPara);
                 if (RetCode == 0)
                 {
+                    _ftaxClock = NewClock;
+                    _timespan = NewClock.Subtract(DateTime.Now);
                     MessageShow.MsgWait();
                     return true;
                 }

@@ -59,6 +59,7 @@ namespace Alritec.FTaxBase
                 {
                     string strClock = result["Jspsj"];
                     _ftaxClock = DateTime.Parse(strClock.FormatDateTimeEx());
+                    _timespan = _ftaxClock.Subtract(DateTime.Now);
                     return _ftaxClock;
                 }
                 else

@@ -942,6 +942,7 @@ namespace Alritec.FTaxBase
                     {
                         Log.Error("[C001]底层版本号：" + _LoginInfo["DevVerison"]);
                         _stateInfo.DriverVersion = _LoginInfo["DevVerison"];
+                        _eCardType = GetECardType();
                     }
                     else
                     {

@@ -37,26 +37,42 @@ namespace Tests.FTaxBase
         }
 
         [Fact]
-        public void SetCardClockHoldsAcrossReopen()
+        public void SetCardClockIsReadBackAndHoldsAcrossReopen()
         {
-            DateTime t = new DateTime(2026, 12, 20, 8, 0, 0);
+            // One time after the PC clock, then one before the device's clock at open, read back on the same open card.
+            DateTime later = DateTime.Now.Date.AddDays(6).AddHours(8), earlier = new DateTime(2026, 12, 11, 20, 17, 0);
             using (KpServer server = new KpServer(kp.DeviceText))
             {
                 TaxCard card = kp.Open(server);
                 try
                 {
                     DateTime set = DateTime.Now;
-                    Assert.True(card.SetCardClock(t));
+                    foreach (DateTime t in new[] { later, earlier })
+                    {
+                        set = DateTime.Now;
+                        Assert.True(card.SetCardClock(t));
+                        Assert.InRange(card.GetCardClock(), t, t.Add(DateTime.Now - set).AddSeconds(2));
+                    }
                     kp.Close();
                     card = kp.Open(server);
-                    DateTime clock = card.GetCardClock();
-                    Assert.InRange(clock, t, t.Add(DateTime.Now - set).AddSeconds(2));
+                    Assert.InRange(card.GetCardClock(), earlier, earlier.Add(DateTime.Now - set).AddSeconds(2));
                 }
                 finally
                 {
                     kp.Close();
                 }
             }
+        }
+
+        [Theory]
+        [InlineData("SK-1.0.26", false)]
+        [InlineData("KPN6K05B", true)]
+        public void UKeyCSQryFollowsTheCardTypeOfTheDriverVersion(string driverVersion, bool expected)
+        {
+            kp.WithCard(kp.DeviceText.Replace("DriverVersion=SK-1.0.26", "DriverVersion=" + driverVersion), card =>
+            {
+                Assert.Equal(expected, card.UKeyCSQry());
+            });
         }
 
         [Fact]
@@ -90,7 +106,6 @@ namespace Tests.FTaxBase
                 Assert.Equal(DrvState.dsOpen, card.GetDriverState());
                 TaxStateInfo state = card.GetStateInfo();
                 Assert.Equal(new ushort[] { 1, 0, 3, 2, 32 }, new[] { state.IsMainMachine, state.MachineNumber, state.MajorVersion, state.MinorVersion, state.LockedDays });
-                Assert.False(card.UKeyCSQry());
                 card.ClearInvStore();
                 Assert.Equal(0, card.RetCode);
             });
