@@ -876,7 +876,14 @@ namespace skfp.update
                 }
                 foreach (Process item in psArr)
                 {
-                    item.Kill();
+                    try
+                    {
+                        item.Kill();
+                    }
+                    catch (Exception e)
+                    {
+                        Log.LogError("killProByName error:" + e.ToString());
+                    }
                 }
             }
             catch (Exception e)
@@ -970,6 +977,10 @@ namespace skfp.update
             catch (Exception e)
             {
                 Log.LogError("runProcess  error:" + e.ToString());
+                if (isDC)
+                {
+                    dcUpScuess = false;
+                }
             }
             Log.LogDebug("runProcess over");
         }
@@ -1252,13 +1263,16 @@ namespace skfp.update
                     Log.LogDebug("更新注册表出现问题");
                     Log.LogDebug(e.Message);
                 }
-                if (bShowUI)
+                this.Invoke(new EventHandler(delegate
                 {
-                    VerDesc dlg = new VerDesc(dcUpScuess, li_ErrorTaxCode, currentVer);
-                    dlg.ShowDialog();
-                }
+                    if (bShowUI)
+                    {
+                        VerDesc dlg = new VerDesc(dcUpScuess, li_ErrorTaxCode, currentVer);
+                        dlg.ShowDialog();
+                    }
 
-                this.TopMost = true;
+                    this.TopMost = true;
+                }));
 
             }
             catch (Exception e)
@@ -1297,8 +1311,8 @@ namespace skfp.update
                             alritecComModuleSpoofRegistryKey.SetValue("Version", currentVer);
 
                             alritecComModuleSpoofRegistryKey.Close();
-                            alritecComSpoofRegistryKey.Close();
                         }
+                        alritecComSpoofRegistryKey.Close();
                     }
                 }
                 catch (Exception e)
