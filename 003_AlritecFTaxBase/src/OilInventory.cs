@@ -127,6 +127,8 @@ namespace Alritec.FTaxBase
             // The list is created here so the indexers and Reset never see a null list. A capacity
             // of 1 is only the starting size.
             _oilStock = new List<OilInventoryItem>(1);
+            inBuf = buf;
+            ReadOilInventory(inBuf);
         }
 
         private void ReadOilInventory(byte[] buf)

@@ -83,12 +83,12 @@ namespace Alritec.FTaxBase
                 doc.Load(fullFileName);
 
                 // A missing element throws and returns null, but fields already assigned keep
-                // their new values. InnerXml leaves entities escaped, e.g. "&amp;".
-                proxyTYPE = doc.SelectSingleNode("/proxy/httpProxy/proxyTYPE").InnerXml;
-                proxyURL = doc.SelectSingleNode("/proxy/httpProxy/proxyURL").InnerXml;
-                proxyAuthType = doc.SelectSingleNode("/proxy/httpProxy/proxyAuthType").InnerXml;
-                proxyUSER = doc.SelectSingleNode("/proxy/httpProxy/proxyUSER").InnerXml;
-                proxyPWD = doc.SelectSingleNode("/proxy/httpProxy/proxyPWD").InnerXml;
+                // their new values. InnerText unescapes entities, e.g. "&amp;" is "&".
+                proxyTYPE = doc.SelectSingleNode("/proxy/httpProxy/proxyTYPE").InnerText;
+                proxyURL = doc.SelectSingleNode("/proxy/httpProxy/proxyURL").InnerText;
+                proxyAuthType = doc.SelectSingleNode("/proxy/httpProxy/proxyAuthType").InnerText;
+                proxyUSER = doc.SelectSingleNode("/proxy/httpProxy/proxyUSER").InnerText;
+                proxyPWD = doc.SelectSingleNode("/proxy/httpProxy/proxyPWD").InnerText;
                 return getWebProxy();
             }
             catch (Exception ex)

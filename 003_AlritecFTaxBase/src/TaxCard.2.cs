@@ -291,7 +291,7 @@ namespace Alritec.FTaxBase
                                     int position = 0;
                                     for (int i = 0; i < nCount; i++)
                                     {
-                                        uint p_1 = BitConverter.ToUInt16(outPara, (237 + 1 + 3 + temp + position));
+                                        uint p_1 = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
                                         industryauth12 = industryauth12 + Convert.ToUInt32(p_1 % 0x01000000).ToString();
                                         industryauth12 = industryauth12 + PadL((p_1).ToString(), 6, '0') + ",";
                                         byte p_2 = outPara[237 + 1 + 3 + 3 + temp + position];
@@ -393,10 +393,8 @@ namespace Alritec.FTaxBase
                                     for (int i = 0; i < 6; i++)
                                     {
                                         t = 9 * i;
-                                        // Reads at most 6 entries. Because the test is t > svlen
-                                        // rather than t + 9 > svlen, an entry may start exactly at
-                                        // the end of the value.
-                                        if (t > svlen)
+                                        // Reads at most 6 entries, each whole within the value.
+                                        if (t + 9 > svlen)
                                         {
                                             break;
                                         }
@@ -714,9 +712,8 @@ namespace Alritec.FTaxBase
                                     {
                                         TaxRateType taxtype = new TaxRateType();
                                         taxtype.Sm = item[4 + 1 + j * 2];
-                                        // The rate was written in thousandths and is divided again
-                                        // here, so "0.17" is stored as 0.0017.
-                                        double doubleSl = Convert.ToDouble(item[4 + 1 + 1 + j * 2]) / 100.0;
+                                        // The rate was written as a fraction ("0.17"), which is stored as is.
+                                        double doubleSl = Convert.ToDouble(item[4 + 1 + 1 + j * 2]);
                                         string value = doubleSl.ToString();
                                         taxtype.Rate = Convert.ToDouble(value);
                                         pzsq.TaxRate.Add(taxtype);

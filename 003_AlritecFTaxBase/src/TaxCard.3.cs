@@ -622,6 +622,7 @@ namespace Alritec.FTaxBase
                 {
                     InList.Clear();
                     InList.Add("50");
+                    _retCode = CallTax(GetParaBuffer(0x0d, 0x00, InList), _OutPara);
                 }
 
 
@@ -1113,11 +1114,10 @@ namespace Alritec.FTaxBase
                     if (month == 0)
                     {
                         year = SysYear - 1;
-                        // The month is already 0 at this point, so every pass of this loop queries
-                        // the same month and year; i only changes the value returned.
+                        // Each month of the previous year is queried, from December back.
                         for (int i = 12; i > 0; --i)
                         {
-                            if (AcqTaxHistStatInfo(month, year) != 0)
+                            if (AcqTaxHistStatInfo(i, year) != 0)
                             {
                                 startMonth = (i - 12) + 1;
                                 break;

@@ -165,6 +165,7 @@ namespace Alritec.FTaxBase
                         if (invTaxStati == null)
                         {
                             Log.Debug("InvAmountTaxStati对象为空");
+                            continue;
                         }
                         else
                         {

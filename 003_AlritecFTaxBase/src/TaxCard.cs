@@ -489,7 +489,7 @@ namespace Alritec.FTaxBase
         {
             get
             {
-                int iYear = 0, iMon = 0;
+                int iYear = _repDate.Year, iMon = _repDate.Month;
                 if (_repDate.Day <= 15) { iMon = _repDate.Month - 1; }
                 if (iMon < 1) { iYear = _repDate.Year - 1; }
                 return iYear;
@@ -499,7 +499,7 @@ namespace Alritec.FTaxBase
         {
             get
             {
-                int iMon = 0;
+                int iMon = _repDate.Month;
                 if (_repDate.Day <= 15) { iMon = _repDate.Month - 1; }
                 if (iMon < 1) { iMon = 12; }
                 return iMon;

@@ -39,10 +39,15 @@ namespace Alritec.FTaxBase
                 formatter = new BinaryFormatter();
             }
 
-            // Serialize the object into the file.
-            formatter.Serialize(fs, obj);
-
-            fs.Close();
+            // Serialize the object into the file; the file is closed even when that fails.
+            try
+            {
+                formatter.Serialize(fs, obj);
+            }
+            finally
+            {
+                fs.Close();
+            }
         }
 
 
@@ -280,7 +285,7 @@ namespace Alritec.FTaxBase
                             detail.WasteTime = TaxCardTool.ObjectToDateTime(node.InnerXml);
                             break;
                         case "keyFlagNo":
-                            detail.KeyFlagNo = (ulong)ObjectToInt(node.InnerXml);
+                            detail.KeyFlagNo = (ulong)ObjectToInt64(node.InnerXml);
                             break;
                         default:
                             break;

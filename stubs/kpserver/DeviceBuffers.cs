@@ -157,7 +157,7 @@ namespace KpServer
             int pos = TlvStart + 1;
 
             // Type 6: per kind the code, three amounts, the rate count and per rate a 3-byte tax
-            // item code and a 3-byte rate in thousandths of a percent; the last byte is a checksum.
+            // item code and a 3-byte rate in thousandths (13 % = 130); the last byte is a checksum.
             List<byte> value = new List<byte>();
             foreach (KindInfo kind in device.Kinds)
             {
@@ -170,7 +170,7 @@ namespace KpServer
                 for (int i = 0; i < kind.Rates.Count; i++)
                 {
                     WriteLittleEndian(record, 20 + i * 6, (ulong)kind.Rates[i].Item, 3);
-                    WriteLittleEndian(record, 23 + i * 6, (ulong)(kind.Rates[i].Percent * 1000), 3);
+                    WriteLittleEndian(record, 23 + i * 6, (ulong)(kind.Rates[i].Percent * 10), 3);
                 }
                 value.AddRange(record);
             }

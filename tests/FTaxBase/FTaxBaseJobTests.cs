@@ -61,13 +61,13 @@ namespace Tests.FTaxBase
             try
             {
                 Assert.Null(TaxBaseProxy.loadWebProxy());
-                File.WriteAllText(file, "<proxy><httpProxy><proxyTYPE>http</proxyTYPE><proxyURL>127.0.0.1:3128</proxyURL><proxyAuthType>Basic</proxyAuthType><proxyUSER>a</proxyUSER><proxyPWD>b</proxyPWD></httpProxy></proxy>");
+                File.WriteAllText(file, "<proxy><httpProxy><proxyTYPE>http</proxyTYPE><proxyURL>127.0.0.1:3128</proxyURL><proxyAuthType>Basic</proxyAuthType><proxyUSER>a</proxyUSER><proxyPWD>b&amp;c</proxyPWD></httpProxy></proxy>");
                 WebProxy proxy = TaxBaseProxy.loadWebProxy();
                 Assert.Equal(new Uri("http://127.0.0.1:3128"), proxy.Address);
                 NetworkCredential credential = proxy.Credentials.GetCredential(proxy.Address, "Basic");
                 Assert.Equal("a", credential.UserName);
-                Assert.Equal("b", credential.Password);
-                Assert.Equal("Basic YTpi", TaxBaseProxy.getSecuring());
+                Assert.Equal("b&c", credential.Password);
+                Assert.Equal("Basic YTpiJmM=", TaxBaseProxy.getSecuring());
 
                 File.WriteAllText(file, "<proxy><httpProxy><proxyTYPE>https</proxyTYPE><proxyURL>127.0.0.1:8443</proxyURL><proxyAuthType></proxyAuthType><proxyUSER></proxyUSER><proxyPWD></proxyPWD></httpProxy></proxy>");
                 proxy = TaxBaseProxy.loadWebProxy();

@@ -14,7 +14,8 @@ namespace Tests.FTaxBase
         /// <summary>
         /// device.txt with the card's first month March 2026 and a negative (returned) invoice of kind 0
         /// in December: November holds kind 0 1000 at 13 % and 2000 at 9 %, kind 2 500 at 6 % voided;
-        /// December (the clock's month) kind 0 3000 at 13 % and -1000 at 13 %, kind 2 800 at 6 %.
+        /// December (the clock's month) kind 0 3000 at 13 % and -1000 at 13 %, kind 2 800 at 6 %; a November
+        /// invoice of kind 41, which has no statistics bucket, is left out of the statistics.
         /// </summary>
         private readonly string device;
 
@@ -22,7 +23,8 @@ namespace Tests.FTaxBase
         {
             this.kp = kp;
             device = kp.DeviceText.Replace("CardBeginDate=20200115", "CardBeginDate=20260315")
-                + "\nInvoice=0|1100204130|00012004|2026-12-12 09:00:00|-1000.00|-130.00|13|0|12\n";
+                + "\nInvoice=0|1100204130|00012004|2026-12-12 09:00:00|-1000.00|-130.00|13|0|12\n"
+                + "Invoice=41|1100204560|00056001|2026-11-22 10:00:00|100.00|13.00|13|0|11\n";
         }
 
         private static uint[] Counts(InvAmountTaxStati kind)

@@ -90,11 +90,12 @@ namespace Tests.FTaxBase
             Assert.Equal("2024-03-01", clear.CSTime);
             List<ClearCardInfo> clears = (List<ClearCardInfo>)Xml("<ClearCardInfos><ClearInfo><InvKind>0</InvKind><InvPeriod>3</InvPeriod></ClearInfo><ClearInfo><InvKind>51</InvKind><InvPeriod>4</InvPeriod></ClearInfo></ClearCardInfos>", 1);
             Assert.Equal(new ushort[] { 3, 4 }, clears.ConvertAll(c => c.InvPeriod).ToArray());
-            InvDetail detail = (InvDetail)Xml("<InvDetailInfo><Amount>10.5</Amount><InvNo>123</InvNo><InvSeqNo>S1</InvSeqNo><CancelFlag>1</CancelFlag><TypeCode>1100</TypeCode></InvDetailInfo>", 2);
+            InvDetail detail = (InvDetail)Xml("<InvDetailInfo><Amount>10.5</Amount><InvNo>123</InvNo><InvSeqNo>S1</InvSeqNo><CancelFlag>1</CancelFlag><TypeCode>1100</TypeCode><keyFlagNo>4294967296</keyFlagNo></InvDetailInfo>", 2);
             Assert.Equal(10.5, detail.Amount);
             Assert.Equal(123u, detail.InvNo);
             Assert.Equal("S1", detail.InvSqeNo);
             Assert.True(detail.CancelFlag);
+            Assert.Equal(4294967296ul, detail.KeyFlagNo);
             Assert.Equal(new List<string> { "20240315", "20240320" }, (List<string>)Xml("<DateInfo><LastRepDate>20240315</LastRepDate><LockedDate>20240320</LockedDate></DateInfo>", 3));
             Assert.Null(Xml("<DateInfo><LastRepDate></LastRepDate><LockedDate>1</LockedDate></DateInfo>", 3));
             UnlockInvoice unlock = (UnlockInvoice)Xml("<UnlockInvoiceInfo><Kind>2</Kind><Number>N1</Number><Buffer>AQI=</Buffer><Machine>3</Machine></UnlockInvoiceInfo>", 4);
