@@ -354,7 +354,7 @@ namespace Alritec.FTaxBase
         {
             // Only digits before the point count, and the sign is ignored. -1234567890.99 has 10
             // digits and passes. 12345678901 has 11 and fails.
-            string strCount = Math.Abs(nCount).ToString();
+            string strCount = Math.Abs(nCount).ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (strCount.IndexOf('.') > 0)
             {
                 strCount = strCount.Substring(0, strCount.IndexOf('.'));

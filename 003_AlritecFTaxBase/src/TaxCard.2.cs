@@ -925,6 +925,8 @@ namespace Alritec.FTaxBase
 
 #region 读取税率授权
 
+            _ptfpTaxRate.TaxRateNoTax.Clear();
+            _ptfpTaxRate.TaxRateTax.Clear();
             if (QYLX.ISPTFP == false)
             {
 
@@ -938,8 +940,6 @@ namespace Alritec.FTaxBase
                 string commonTaxRateNoTax = GetTaxRateString(commonTaxRateNoTaxInfo);
                 Log.Info("普票不含税税率授权：" + commonTaxRateNoTax);
                 string[] TempCommon = commonTaxRateNoTax.Split(',');
-                _ptfpTaxRate.TaxRateNoTax.Clear();
-                _ptfpTaxRate.TaxRateTax.Clear();
                 foreach (string item in TempCommon)
                 {
                     double tempValue = 0;

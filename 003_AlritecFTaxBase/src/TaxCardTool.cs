@@ -831,8 +831,7 @@ namespace Alritec.FTaxBase
             else
             {
                 DateTime dt = DateTime.Now;
-                DateTime.TryParse(data.ToString().Trim(), out dt);
-                return dt;
+                return DateTime.TryParse(data.ToString().Trim(), out dt) ? dt : DateTime.Now;
             }
         }
 
