@@ -830,7 +830,7 @@ namespace Alritec.FTaxBase
             }
             else
             {
-                DateTime dt = DateTime.Now;
+                DateTime dt;
                 return DateTime.TryParse(data.ToString().Trim(), out dt) ? dt : DateTime.Now;
             }
         }
