@@ -4,7 +4,7 @@ namespace Alritec.FTaxBase
 {
     /// <summary>
     /// Every overload builds an MsgBoxInfo and shows MessageBoxST modally, blocking until it
-    /// closes. Fields an overload does not set keep MsgBoxInfo's defaults.
+    /// closes, then disposes it. Fields an overload does not set keep MsgBoxInfo's defaults.
     /// </summary>
     public  static class MessageBoxSys
     {
@@ -16,8 +16,8 @@ namespace Alritec.FTaxBase
             MsgBoxInfo msgBoxInfo = new MsgBoxInfo();
             msgBoxInfo.Text = text;
 
-            MessageBoxST msg = new MessageBoxST(msgBoxInfo);
-            return msg.ShowDialog(); 
+            using (MessageBoxST msg = new MessageBoxST(msgBoxInfo))
+                return msg.ShowDialog(); 
         }
 
         public static DialogResult Show(string text, string caption)
@@ -25,8 +25,8 @@ namespace Alritec.FTaxBase
             MsgBoxInfo msgBoxInfo = new MsgBoxInfo();
             msgBoxInfo.Text = text;
             msgBoxInfo.Caption = caption;
-            MessageBoxST msg = new MessageBoxST(msgBoxInfo);
-            return msg.ShowDialog();
+            using (MessageBoxST msg = new MessageBoxST(msgBoxInfo))
+                return msg.ShowDialog();
         }
 
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
@@ -36,8 +36,8 @@ namespace Alritec.FTaxBase
             msgBoxInfo.Caption = caption;
             msgBoxInfo.MessageBoxButton = buttons;
             msgBoxInfo.MessageBoxIcon = icon;
-            MessageBoxST msg = new MessageBoxST(msgBoxInfo);
-            return msg.ShowDialog();
+            using (MessageBoxST msg = new MessageBoxST(msgBoxInfo))
+                return msg.ShowDialog();
         }
 
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons)
@@ -46,8 +46,8 @@ namespace Alritec.FTaxBase
             msgBoxInfo.Text = text;
             msgBoxInfo.Caption = caption;
             msgBoxInfo.MessageBoxButton = buttons;
-            MessageBoxST msg = new MessageBoxST(msgBoxInfo);
-            return msg.ShowDialog();
+            using (MessageBoxST msg = new MessageBoxST(msgBoxInfo))
+                return msg.ShowDialog();
         }
 
 

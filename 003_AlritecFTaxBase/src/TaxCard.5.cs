@@ -197,15 +197,16 @@ namespace Alritec.FTaxBase
                         // Otherwise the whole buffer is decoded. Both branches need OldTypeCode to
                         // be at least 10 bytes long.
                         temptext = System.Text.Encoding.GetEncoding("GB18030").GetString(tag.OldTypeCode, 0, 10) == "BarcodeKey" ? System.Text.Encoding.GetEncoding("GB18030").GetString(tag.OldTypeCode, 32, tag.OldTypeCode.Length - 32) : System.Text.Encoding.GetEncoding("GB18030").GetString(tag.OldTypeCode);
-                        if (!String.IsNullOrEmpty(temptext))
+                        if (temptext != null)
                         {
                             // The per-rate breakdown is on the third line, after the first 'V'
                             // (index 0 is ignored). It is a ';'-separated list of
                             // "rate,amount,tax" entries, for example "0.17,100,17;0.06,50,3;".
+                            // Text that is empty or has no third line takes the invoice's own TaxClass.
                             String[] arr = temptext.Split(new[] { "\n" }, StringSplitOptions.None);
-                            if (arr != null && arr.Length > 2)
+                            if (arr != null)
                             {
-                                String vstring = arr[2];
+                                String vstring = arr.Length > 2 ? arr[2] : String.Empty;
                                 int index = vstring.IndexOf("V");
                                 if (index > 0)
                                 {
@@ -260,9 +261,7 @@ namespace Alritec.FTaxBase
                                 {
                                     CallTaxClassData(tag, invTaxStati, tag.TaxClass);
                                 }
-                                // Totals are rebuilt from the five rate classes, but only when the
-                                // text has a third line. Otherwise this invoice updates counts
-                                // without refreshing Total.
+                                // Totals are rebuilt from the five rate classes after each invoice.
                                 invTaxStati.Total.SJXSJE = invTaxStati.TaxClass17.SJXSJE + invTaxStati.TaxClass13.SJXSJE +
                                 invTaxStati.TaxClass6.SJXSJE + invTaxStati.TaxClass4.SJXSJE + invTaxStati.TaxClassOther.SJXSJE;
                                 invTaxStati.Total.SJXXSE = invTaxStati.TaxClass17.SJXXSE + invTaxStati.TaxClass13.SJXXSE +
