@@ -1239,8 +1239,7 @@ namespace skfp.update
                     Log.LogDebug("注册失败" + e.ToString());
                 }
                 Log.LogDebug("thirdsoft");
-                bool inifthird = initThirdSoft();
-                if (inifthird)
+                if (initThirdSoft())
                 {
                     updateThirdSoft();
                 }
@@ -1297,22 +1296,22 @@ namespace skfp.update
             {
                 try
                 {
-                    RegistryKey alritecComSpoofRegistryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe", true);
-                    if (alritecComSpoofRegistryKey != null)
+                    RegistryKey fwkpRegistryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe", true);
+                    if (fwkpRegistryKey != null)
                     {
                         if (string.IsNullOrWhiteSpace(TaxMachine))
                         {
-                            TaxMachine = alritecComSpoofRegistryKey.GetValue("code")?.ToString() + "." + alritecComSpoofRegistryKey.GetValue("machine")?.ToString();
+                            TaxMachine = fwkpRegistryKey.GetValue("code")?.ToString() + "." + fwkpRegistryKey.GetValue("machine")?.ToString();
                         }
-                        RegistryKey alritecComModuleSpoofRegistryKey = alritecComSpoofRegistryKey.OpenSubKey(TaxMachine, true);
-                        if (alritecComModuleSpoofRegistryKey != null)
+                        RegistryKey fwkpMachineRegistryKey = fwkpRegistryKey.OpenSubKey(TaxMachine, true);
+                        if (fwkpMachineRegistryKey != null)
                         {
-                            alritecComSpoofRegistryKey.SetValue("Version", currentVer);
-                            alritecComModuleSpoofRegistryKey.SetValue("Version", currentVer);
+                            fwkpRegistryKey.SetValue("Version", currentVer);
+                            fwkpMachineRegistryKey.SetValue("Version", currentVer);
 
-                            alritecComModuleSpoofRegistryKey.Close();
+                            fwkpMachineRegistryKey.Close();
                         }
-                        alritecComSpoofRegistryKey.Close();
+                        fwkpRegistryKey.Close();
                     }
                 }
                 catch (Exception e)
