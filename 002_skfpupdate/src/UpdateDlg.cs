@@ -143,7 +143,6 @@ namespace skfp.update
                     VerDesc = verDescNode.InnerText;
                 }
                 currentVer = ver;
-                XmlNode SavePositionNode = xmlDow.SelectSingleNode("KPRJ/SavePosition");
                 XmlNode kpNode = xmlDow.SelectSingleNode("KPRJ/KP/FileList");
                 if (kpNode != null)
                 {
@@ -226,11 +225,9 @@ namespace skfp.update
                         }
                     }
                 }
-                ver = "";//智税集成版本
                 XmlNode zsjcVerNode = xmlDow.SelectSingleNode("KPRJ/ZSJC/Version");
                 if (zsjcVerNode != null)
                 {
-                    ver = zsjcVerNode.InnerText;
                     ZSJCVer = zsjcVerNode.InnerText;
                 }
                 XmlNode zsJCVerDescNode = xmlDow.SelectSingleNode("KPRJ/ZSJC/VerDesc");
@@ -309,11 +306,9 @@ namespace skfp.update
                     }
                 }
 
-                ver = "";//DC版本
                 XmlNode dcVerNode = xmlDow.SelectSingleNode("KPRJ/DC/Version");
                 if (dcVerNode != null)
                 {
-                    ver = dcVerNode.InnerText;
                     DCVer = dcVerNode.InnerText;
                 }
                 XmlNode dcVerDescNode = xmlDow.SelectSingleNode("KPRJ/DC/VerDesc");
