@@ -424,10 +424,9 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnzd);
 
                 //发票种类
-                System.Xml.XmlNode xnQkb =
+                System.Xml.XmlNode xnFpzl =
                     outxml.CreateXmlNode("Fpzl", Paras["Fpzl"]);
-                // The local variable name does not match; the element sent is Fpzl.
-                outxml.AppendChild(xnQkb);
+                outxml.AppendChild(xnFpzl);
 
                 //状态
                 System.Xml.XmlNode xnStatus =
