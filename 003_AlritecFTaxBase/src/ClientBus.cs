@@ -531,16 +531,16 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnStatus);
 
                 //年份
-                System.Xml.XmlNode xnNsrmc =
+                System.Xml.XmlNode xnYear =
                     outxml.CreateXmlNode("Year", Paras["Year"]);
                 // Year and Month are sent as given strings; nothing here checks their range or
                 // format.
-                outxml.AppendChild(xnNsrmc);
+                outxml.AppendChild(xnYear);
 
                 //月份
-                System.Xml.XmlNode xnNsrsbh =
+                System.Xml.XmlNode xnMonth =
                     outxml.CreateXmlNode("Month", Paras["Month"]);
-                outxml.AppendChild(xnNsrsbh);
+                outxml.AppendChild(xnMonth);
 
                 //客户端标志
                 System.Xml.XmlNode xnDz =
@@ -634,14 +634,14 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnStatus);
 
                 //年份
-                System.Xml.XmlNode xnNsrmc =
+                System.Xml.XmlNode xnYear =
                     outxml.CreateXmlNode("Year", Paras["Year"]);
-                outxml.AppendChild(xnNsrmc);
+                outxml.AppendChild(xnYear);
 
                 //月份
-                System.Xml.XmlNode xnNsrsbh =
+                System.Xml.XmlNode xnMonth =
                     outxml.CreateXmlNode("Month", Paras["Month"]);
-                outxml.AppendChild(xnNsrsbh);
+                outxml.AppendChild(xnMonth);
 
                 //起始序号
                 System.Xml.XmlNode xnSttzndex =
