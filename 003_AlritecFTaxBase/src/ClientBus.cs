@@ -543,9 +543,9 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnMonth);
 
                 //客户端标志
-                System.Xml.XmlNode xnDz =
+                System.Xml.XmlNode xnClientFlag =
                     outxml.CreateXmlNode("ClientFlag", Paras["ClientFlag"]);
-                outxml.AppendChild(xnDz);
+                outxml.AppendChild(xnClientFlag);
 
                 byte[] byt = TaxCardTool.GetBytes(outxml.OutXml);
 
