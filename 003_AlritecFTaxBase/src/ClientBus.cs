@@ -644,11 +644,11 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnMonth);
 
                 //起始序号
-                System.Xml.XmlNode xnSttzndex =
+                System.Xml.XmlNode xnStartIndex =
                     outxml.CreateXmlNode("StartIndex", Paras["StartIndex"]);
                 // StartIndex and EndIndex are sent as given; nothing here checks that the start
                 // does not exceed the end.
-                outxml.AppendChild(xnSttzndex);
+                outxml.AppendChild(xnStartIndex);
 
                 //结束序号
                 System.Xml.XmlNode xnEndIndex =
