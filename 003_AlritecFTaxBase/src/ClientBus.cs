@@ -424,10 +424,9 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnzd);
 
                 //发票种类
-                System.Xml.XmlNode xnQkb =
+                System.Xml.XmlNode xnFpzl =
                     outxml.CreateXmlNode("Fpzl", Paras["Fpzl"]);
-                // The local variable name does not match; the element sent is Fpzl.
-                outxml.AppendChild(xnQkb);
+                outxml.AppendChild(xnFpzl);
 
                 //状态
                 System.Xml.XmlNode xnStatus =
@@ -532,21 +531,21 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnStatus);
 
                 //年份
-                System.Xml.XmlNode xnNsrmc =
+                System.Xml.XmlNode xnYear =
                     outxml.CreateXmlNode("Year", Paras["Year"]);
                 // Year and Month are sent as given strings; nothing here checks their range or
                 // format.
-                outxml.AppendChild(xnNsrmc);
+                outxml.AppendChild(xnYear);
 
                 //月份
-                System.Xml.XmlNode xnNsrsbh =
+                System.Xml.XmlNode xnMonth =
                     outxml.CreateXmlNode("Month", Paras["Month"]);
-                outxml.AppendChild(xnNsrsbh);
+                outxml.AppendChild(xnMonth);
 
                 //客户端标志
-                System.Xml.XmlNode xnDz =
+                System.Xml.XmlNode xnClientFlag =
                     outxml.CreateXmlNode("ClientFlag", Paras["ClientFlag"]);
-                outxml.AppendChild(xnDz);
+                outxml.AppendChild(xnClientFlag);
 
                 byte[] byt = TaxCardTool.GetBytes(outxml.OutXml);
 
@@ -635,21 +634,21 @@ namespace Alritec.FTaxBase
                 outxml.AppendChild(xnStatus);
 
                 //年份
-                System.Xml.XmlNode xnNsrmc =
+                System.Xml.XmlNode xnYear =
                     outxml.CreateXmlNode("Year", Paras["Year"]);
-                outxml.AppendChild(xnNsrmc);
+                outxml.AppendChild(xnYear);
 
                 //月份
-                System.Xml.XmlNode xnNsrsbh =
+                System.Xml.XmlNode xnMonth =
                     outxml.CreateXmlNode("Month", Paras["Month"]);
-                outxml.AppendChild(xnNsrsbh);
+                outxml.AppendChild(xnMonth);
 
                 //起始序号
-                System.Xml.XmlNode xnSttzndex =
+                System.Xml.XmlNode xnStartIndex =
                     outxml.CreateXmlNode("StartIndex", Paras["StartIndex"]);
                 // StartIndex and EndIndex are sent as given; nothing here checks that the start
                 // does not exceed the end.
-                outxml.AppendChild(xnSttzndex);
+                outxml.AppendChild(xnStartIndex);
 
                 //结束序号
                 System.Xml.XmlNode xnEndIndex =
