@@ -451,8 +451,8 @@ namespace Alritec.FTaxBase
         public ECardType ECardType { get { return _eCardType; } }
 
         private int _lMonPeriod = -1;
-        public int SysMonth { get { DateTime ftaxClock = this._ftaxClock; return ftaxClock.Month; } }
-        public int SysYear { get { DateTime ftaxClock = this._ftaxClock; return ftaxClock.Year; } }
+        public int SysMonth { get { return this._ftaxClock.Month; } }
+        public int SysYear { get { return this._ftaxClock.Year; } }
         public DateTime TaxClock
         {
             get
@@ -480,8 +480,8 @@ namespace Alritec.FTaxBase
         private static Dictionary<string, string> _extandParams;
         internal bool IsNCUsb2;
 
-        private DateTime _lastRepDate = DateTime.Parse((string)"1978-01-01");
-        private DateTime _repDate = DateTime.Parse((string)"1978-01-01");
+        private DateTime _lastRepDate = DateTime.Parse("1978-01-01");
+        private DateTime _repDate = DateTime.Parse("1978-01-01");
         private DateTime _invAllotTime = DateTime.Parse("1900-1-1");
         public DateTime RepDate { get { return _repDate; } }
         public int TaxDay { get { return (_repDate.Day); } }
@@ -685,11 +685,10 @@ namespace Alritec.FTaxBase
             if (passWord.Trim().Length == 0) { ListTime.Add(_passWordDefault.ToString()); }
             else { ListTime.Add(passWord); }
             ListTime.Insert(0, ListTime[0].Length.ToString());
-            byte[] srcBuffer = GetParaBuffer(FuncNo, 0, ListTime);
-            _retCode = CallTax(srcBuffer, _OutPara);
+            _retCode = CallTax(GetParaBuffer(FuncNo, 0, ListTime), _OutPara);
             if (RetCode == 0 && FuncNo == 1)
             {
-                int iCardLimit = (int)BitConverter.ToUInt16(_OutPara, 0) - 46;
+                int iCardLimit = BitConverter.ToUInt16(_OutPara, 0) - 46;
                 _stateInfo.InvLimit = CommonTool.ToPow10(iCardLimit);
                 if (_OutPara[2] > 32)
                 {
