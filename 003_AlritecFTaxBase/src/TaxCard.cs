@@ -653,11 +653,11 @@ namespace Alritec.FTaxBase
 
         public bool CheckIsSelf()
         {
-            List<string> ListTime = new List<string>();
-            ListTime.Clear();
-            ListTime.Add("x");
-            ListTime.Add("0");
-            byte[] srcBuffer = GetParaBuffer(21, 0, ListTime);
+            List<string> para = new List<string>();
+            para.Clear();
+            para.Add("x");
+            para.Add("0");
+            byte[] srcBuffer = GetParaBuffer(21, 0, para);
             byte[] outBuffer = new byte[_outParaSize];
             _retCode = CallTax(srcBuffer, outBuffer);
             if (_retCode == 0)
@@ -681,11 +681,11 @@ namespace Alritec.FTaxBase
         private int PassWordCheck(int FuncNo, string passWord)
         {
             _qylx = null;
-            List<string> ListTime = new List<string>();
-            if (passWord.Trim().Length == 0) { ListTime.Add(_passWordDefault.ToString()); }
-            else { ListTime.Add(passWord); }
-            ListTime.Insert(0, ListTime[0].Length.ToString());
-            _retCode = CallTax(GetParaBuffer(FuncNo, 0, ListTime), _OutPara);
+            List<string> para = new List<string>();
+            if (passWord.Trim().Length == 0) { para.Add(_passWordDefault.ToString()); }
+            else { para.Add(passWord); }
+            para.Insert(0, para[0].Length.ToString());
+            _retCode = CallTax(GetParaBuffer(FuncNo, 0, para), _OutPara);
             if (RetCode == 0 && FuncNo == 1)
             {
                 int iCardLimit = BitConverter.ToUInt16(_OutPara, 0) - 46;
