@@ -910,7 +910,7 @@ namespace Alritec.FTaxBase
                 if (_retCode == 0 || RetCode == 11115)
                 {
                     GetPeriodCount(52);
-                    string strStateBufBase64 = _LoginInfo["DataBuf"];
+                    string strDataBufBase64 = _LoginInfo["DataBuf"];
                     _taxStatus = _LoginInfo["Status"];
                     _isLargeStorage = true;
                     if (_stateInfo == null)
@@ -925,8 +925,8 @@ namespace Alritec.FTaxBase
                         Log.Debug("[C001]1万行清单标志：" + _isLargeInvDetail.ToString());
                     }
                     _certPassword = _LoginInfo["CertPwd"];
-                    byte[] lastDataReturn = TaxCardTool.FromBase64String(strStateBufBase64);
-                    jxkkcsh(lastDataReturn);
+                    byte[] dataBuf = TaxCardTool.FromBase64String(strDataBufBase64);
+                    jxkkcsh(dataBuf);
 
                     #region 分析金税盘状态信息
                     Log.Debug("[C001]开卡时分析金税盘状态信息");
@@ -1034,8 +1034,8 @@ namespace Alritec.FTaxBase
 
                     try
                     {
-                        TaxCodeUtil _taxCodeUtil = TaxCodeUtil.CreateInstance();
-                        _corpCode = _newTaxCode = _taxCodeUtil.CompressTaxCode(_taxCode.ToUpper(), RegionCode);
+                        TaxCodeUtil taxCodeUtil = TaxCodeUtil.CreateInstance();
+                        _corpCode = _newTaxCode = taxCodeUtil.CompressTaxCode(_taxCode.ToUpper(), RegionCode);
                         Log.Debug("_corpCode:" + _corpCode);
                         _signDevFlag = CommonTool.GetInvSignServer();
                     }
