@@ -451,8 +451,8 @@ namespace Alritec.FTaxBase
         public ECardType ECardType { get { return _eCardType; } }
 
         private int _lMonPeriod = -1;
-        public int SysMonth { get { DateTime ftaxClock = this._ftaxClock; return ftaxClock.Month; } }
-        public int SysYear { get { DateTime ftaxClock = this._ftaxClock; return ftaxClock.Year; } }
+        public int SysMonth { get { return this._ftaxClock.Month; } }
+        public int SysYear { get { return this._ftaxClock.Year; } }
         public DateTime TaxClock
         {
             get
@@ -480,8 +480,8 @@ namespace Alritec.FTaxBase
         private static Dictionary<string, string> _extandParams;
         internal bool IsNCUsb2;
 
-        private DateTime _lastRepDate = DateTime.Parse((string)"1978-01-01");
-        private DateTime _repDate = DateTime.Parse((string)"1978-01-01");
+        private DateTime _lastRepDate = DateTime.Parse("1978-01-01");
+        private DateTime _repDate = DateTime.Parse("1978-01-01");
         private DateTime _invAllotTime = DateTime.Parse("1900-1-1");
         public DateTime RepDate { get { return _repDate; } }
         public int TaxDay { get { return (_repDate.Day); } }
@@ -653,11 +653,11 @@ namespace Alritec.FTaxBase
 
         public bool CheckIsSelf()
         {
-            List<string> ListTime = new List<string>();
-            ListTime.Clear();
-            ListTime.Add("x");
-            ListTime.Add("0");
-            byte[] srcBuffer = GetParaBuffer(21, 0, ListTime);
+            List<string> para = new List<string>();
+            para.Clear();
+            para.Add("x");
+            para.Add("0");
+            byte[] srcBuffer = GetParaBuffer(21, 0, para);
             byte[] outBuffer = new byte[_outParaSize];
             _retCode = CallTax(srcBuffer, outBuffer);
             if (_retCode == 0)
@@ -681,15 +681,14 @@ namespace Alritec.FTaxBase
         private int PassWordCheck(int FuncNo, string passWord)
         {
             _qylx = null;
-            List<string> ListTime = new List<string>();
-            if (passWord.Trim().Length == 0) { ListTime.Add(_passWordDefault.ToString()); }
-            else { ListTime.Add(passWord); }
-            ListTime.Insert(0, ListTime[0].Length.ToString());
-            byte[] srcBuffer = GetParaBuffer(FuncNo, 0, ListTime);
-            _retCode = CallTax(srcBuffer, _OutPara);
+            List<string> para = new List<string>();
+            if (passWord.Trim().Length == 0) { para.Add(_passWordDefault.ToString()); }
+            else { para.Add(passWord); }
+            para.Insert(0, para[0].Length.ToString());
+            _retCode = CallTax(GetParaBuffer(FuncNo, 0, para), _OutPara);
             if (RetCode == 0 && FuncNo == 1)
             {
-                int iCardLimit = (int)BitConverter.ToUInt16(_OutPara, 0) - 46;
+                int iCardLimit = BitConverter.ToUInt16(_OutPara, 0) - 46;
                 _stateInfo.InvLimit = CommonTool.ToPow10(iCardLimit);
                 if (_OutPara[2] > 32)
                 {
@@ -911,7 +910,7 @@ namespace Alritec.FTaxBase
                 if (_retCode == 0 || RetCode == 11115)
                 {
                     GetPeriodCount(52);
-                    string strStateBufBase64 = _LoginInfo["DataBuf"];
+                    string strDataBufBase64 = _LoginInfo["DataBuf"];
                     _taxStatus = _LoginInfo["Status"];
                     _isLargeStorage = true;
                     if (_stateInfo == null)
@@ -926,8 +925,8 @@ namespace Alritec.FTaxBase
                         Log.Debug("[C001]1万行清单标志：" + _isLargeInvDetail.ToString());
                     }
                     _certPassword = _LoginInfo["CertPwd"];
-                    byte[] lastDataReturn = TaxCardTool.FromBase64String(strStateBufBase64);
-                    jxkkcsh(lastDataReturn);
+                    byte[] dataBuf = TaxCardTool.FromBase64String(strDataBufBase64);
+                    jxkkcsh(dataBuf);
 
                     #region 分析金税盘状态信息
                     Log.Debug("[C001]开卡时分析金税盘状态信息");
@@ -1035,8 +1034,8 @@ namespace Alritec.FTaxBase
 
                     try
                     {
-                        TaxCodeUtil _taxCodeUtil = TaxCodeUtil.CreateInstance();
-                        _corpCode = _newTaxCode = _taxCodeUtil.CompressTaxCode(_taxCode.ToUpper(), RegionCode);
+                        TaxCodeUtil taxCodeUtil = TaxCodeUtil.CreateInstance();
+                        _corpCode = _newTaxCode = taxCodeUtil.CompressTaxCode(_taxCode.ToUpper(), RegionCode);
                         Log.Debug("_corpCode:" + _corpCode);
                         _signDevFlag = CommonTool.GetInvSignServer();
                     }
