@@ -255,11 +255,11 @@ namespace Alritec.FTaxBase
                                             // Each rate entry is a 3-byte code followed by a
                                             // 3-byte rate in thousandths, read as 4 bytes and
                                             // masked to 24 bits. For example, 170 becomes "0.17".
-                                            uint p_4 = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6));
-                                            invAuth_common = invAuth_common + PadL(Convert.ToUInt32(p_4 % 0x01000000).ToString(), 6, '0') + "-";
-                                            p_4 = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6 + 3));
-                                            p_4 = p_4 % 0x01000000;
-                                            double rtemp = p_4;
+                                            uint entryValue = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6));
+                                            invAuth_common = invAuth_common + PadL(Convert.ToUInt32(entryValue % 0x01000000).ToString(), 6, '0') + "-";
+                                            entryValue = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6 + 3));
+                                            entryValue = entryValue % 0x01000000;
+                                            double rtemp = entryValue;
                                             invAuth_common = invAuth_common + (rtemp / 1000.0).ToString() + "-";
                                         }
                                         invAuth_common = invAuth_common + ",";
@@ -291,12 +291,12 @@ namespace Alritec.FTaxBase
                                     int position = 0;
                                     for (int i = 0; i < nCount; i++)
                                     {
-                                        uint p_1 = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
-                                        industryauth12 = industryauth12 + Convert.ToUInt32(p_1 % 0x01000000).ToString();
-                                        industryauth12 = industryauth12 + PadL((p_1).ToString(), 6, '0') + ",";
-                                        byte p_2 = outPara[237 + 1 + 3 + 3 + temp + position];
-                                        industryauth12 = industryauth12 + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, p_2) + ",";
-                                        position = position + 4 + p_2;
+                                        uint industryCode = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
+                                        industryauth12 = industryauth12 + Convert.ToUInt32(industryCode % 0x01000000).ToString();
+                                        industryauth12 = industryauth12 + PadL((industryCode).ToString(), 6, '0') + ",";
+                                        byte industryNameLength = outPara[237 + 1 + 3 + 3 + temp + position];
+                                        industryauth12 = industryauth12 + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, industryNameLength) + ",";
+                                        position = position + 4 + industryNameLength;
                                     }
                                 }
                             }
@@ -307,19 +307,19 @@ namespace Alritec.FTaxBase
                             {
                                 Log.Debug("========解析主管机关代码、名称");
                                 vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
-                                UInt64 p_5 = BitConverter.ToUInt64(outPara, (237 + 1 + 2 + temp));
+                                UInt64 authorityCode = BitConverter.ToUInt64(outPara, (237 + 1 + 2 + temp));
                                 // 1099511627776 is 2^40, so only the low 5 bytes are kept as the
                                 // authority code, and the text after them is vlen-5 bytes long.
-                                taxAuthdepart = taxAuthdepart + Convert.ToString(p_5 % 1099511627776) + ",";
-                                string p_6 = Encoding.Default.GetString(outPara, (237 + 1 + 2 + 5 + temp), (vlen - 5)).Trim();
-                                taxAuthdepart = taxAuthdepart + p_6;
+                                taxAuthdepart = taxAuthdepart + Convert.ToString(authorityCode % 1099511627776) + ",";
+                                string authorityName = Encoding.Default.GetString(outPara, (237 + 1 + 2 + 5 + temp), (vlen - 5)).Trim();
+                                taxAuthdepart = taxAuthdepart + authorityName;
                                 temp = temp + (vlen + 3);
                                 break;
                             }
                         case 29://登记户类型
                             vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
-                            string p_7 = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), vlen).Trim();
-                            businessauthdepart = businessauthdepart + p_7;
+                            string registrationType = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), vlen).Trim();
+                            businessauthdepart = businessauthdepart + registrationType;
                             temp = temp + (vlen + 3);
                             break;
                         case 34://旧税号标志
@@ -353,14 +353,14 @@ namespace Alritec.FTaxBase
                                         position++;
                                         for (int i = 0; i < Num; i++)
                                         {
-                                            byte p_10 = outPara[237 + 1 + 2 + temp + position];
+                                            byte firstTextLength = outPara[237 + 1 + 2 + temp + position];
                                             position++;
-                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, p_10) + "-";
-                                            position = position + p_10;
-                                            byte p_11 = outPara[237 + 1 + 2 + temp + position];
+                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, firstTextLength) + "-";
+                                            position = position + firstTextLength;
+                                            byte secondTextLength = outPara[237 + 1 + 2 + temp + position];
                                             position++;
-                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, p_11) + "-";
-                                            position = position + p_11;
+                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, secondTextLength) + "-";
+                                            position = position + secondTextLength;
                                         }
                                         pzhyAuth = pzhyAuth + ",";
                                     }
@@ -374,8 +374,8 @@ namespace Alritec.FTaxBase
                             vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
                             // This decodes the whole rest of the buffer and then trims it.
                             // Substring throws if vlen is longer than what remains after trimming.
-                            string p_12 = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), outPara.Length - 237 - 1 - 2 - temp).Trim();
-                            zpfpAuth = p_12.Substring(0, vlen);
+                            string remainingText = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), outPara.Length - 237 - 1 - 2 - temp).Trim();
+                            zpfpAuth = remainingText.Substring(0, vlen);
                             temp = temp + (vlen + 3);
                             break;
                         case 33://发行时间，机动车type=12，新增电子发票，电子percel发票
