@@ -256,11 +256,10 @@ namespace Alritec.FTaxBase
                                             // 3-byte rate in thousandths, read as 4 bytes and
                                             // masked to 24 bits. For example, 170 becomes "0.17".
                                             uint entryValue = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6));
-                                            invAuth_common = invAuth_common + PadL(Convert.ToUInt32(entryValue % 0x01000000).ToString(), 6, '0') + "-";
+                                            invAuth_common = invAuth_common + PadL((entryValue % 0x01000000).ToString(), 6, '0') + "-";
                                             entryValue = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6 + 3));
                                             entryValue = entryValue % 0x01000000;
-                                            double rtemp = entryValue;
-                                            invAuth_common = invAuth_common + (rtemp / 1000.0).ToString() + "-";
+                                            invAuth_common = invAuth_common + (entryValue / 1000.0).ToString() + "-";
                                         }
                                         invAuth_common = invAuth_common + ",";
                                         j = j + 20 + 6 * Num;
@@ -292,7 +291,7 @@ namespace Alritec.FTaxBase
                                     for (int i = 0; i < nCount; i++)
                                     {
                                         uint industryCode = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
-                                        industryauth12 = industryauth12 + Convert.ToUInt32(industryCode % 0x01000000).ToString();
+                                        industryauth12 = industryauth12 + (industryCode % 0x01000000).ToString();
                                         industryauth12 = industryauth12 + PadL((industryCode).ToString(), 6, '0') + ",";
                                         byte industryNameLength = outPara[237 + 1 + 3 + 3 + temp + position];
                                         industryauth12 = industryauth12 + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, industryNameLength) + ",";
