@@ -44,8 +44,8 @@ namespace Alritec.FTaxBase
             // The high byte of the machine number sits at offset 1 and the low byte at offset 45,
             // so bytes 0x01 and 0x02 give 258. Offset 1 is also inside the two bytes logged as the
             // limit above.
-            ushort TMPcode = Convert.ToUInt16(outPara[1] * 256);
-            _stateInfo.MachineNumber = Convert.ToUInt16(outPara[45] + TMPcode);
+            ushort machineNumberHigh = Convert.ToUInt16(outPara[1] * 256);
+            _stateInfo.MachineNumber = Convert.ToUInt16(outPara[45] + machineNumberHigh);
             //是否主机
             if (_stateInfo.IsMainMachine > 0)
             {
@@ -183,7 +183,7 @@ namespace Alritec.FTaxBase
             {
                 temp++;
                 string invAuth_common = "";//票种授权
-                string industryauth12 = "";
+                string industryAuth = "";
                 string taxAuthdepart = "";  //主管税务机关代码
                 string businessauthdepart = "";  //登记户类型明称
                 string pzhyAuth = "";  //票种行业授权 Type30
@@ -291,10 +291,10 @@ namespace Alritec.FTaxBase
                                     for (int i = 0; i < nCount; i++)
                                     {
                                         uint industryCode = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
-                                        industryauth12 = industryauth12 + (industryCode % 0x01000000).ToString();
-                                        industryauth12 = industryauth12 + PadL((industryCode).ToString(), 6, '0') + ",";
+                                        industryAuth = industryAuth + (industryCode % 0x01000000).ToString();
+                                        industryAuth = industryAuth + PadL((industryCode).ToString(), 6, '0') + ",";
                                         byte industryNameLength = outPara[237 + 1 + 3 + 3 + temp + position];
-                                        industryauth12 = industryauth12 + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, industryNameLength) + ",";
+                                        industryAuth = industryAuth + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, industryNameLength) + ",";
                                         position = position + 4 + industryNameLength;
                                     }
                                 }
@@ -600,11 +600,11 @@ namespace Alritec.FTaxBase
                 if (codetemp.Length == 1) { codetemp = "0" + codetemp; }
                 _regionCode += codetemp;
 
-                byte[] temp1 = new byte[208];	//密文从4101开始
+                byte[] invTypeBuf = new byte[208];	//密文从4101开始
 
                 for (int i = 0; i < 208; i++)
                 {
-                    temp1[i] = outPara[i + 4101];
+                    invTypeBuf[i] = outPara[i + 4101];
                 }
                 _stateInfo.InvTypeInfo.Clear();
                 Log.Debug("清除26*8字节授权信息");
@@ -613,28 +613,28 @@ namespace Alritec.FTaxBase
                 for (int i = 0; i < 8; i++)
                 {
                     int n = i * 26;
-                    int type = temp1[n];
+                    int type = invTypeBuf[n];
                     if (type == (int)InvoiceType.transportation || type == (int)InvoiceType.vehiclesales || type == (int)InvoiceType.Electronic || type == (int)InvoiceType.volticket || type == (int)InvoiceType.secondhandcar || type == (int)InvoiceType.ElSpecial)
                     {
                         Log.Debug("新加类型：" + type.ToString());
                         InvTypeInfo busInfo = new InvTypeInfo();
-                        busInfo.InvType = temp1[n];
-                        busInfo.IsRepTime = temp1[n + 1];
-                        busInfo.IsLockTime = temp1[n + 2];
-                        busInfo.ICRepInfo = temp1[n + 3];
-                        busInfo.ICRepDone = temp1[n + 4];
-                        busInfo.ICBuyInv = temp1[n + 5];
-                        busInfo.ICRetInv = temp1[n + 6];
-                        busInfo.Reserve = temp1[n + 7];
+                        busInfo.InvType = invTypeBuf[n];
+                        busInfo.IsRepTime = invTypeBuf[n + 1];
+                        busInfo.IsLockTime = invTypeBuf[n + 2];
+                        busInfo.ICRepInfo = invTypeBuf[n + 3];
+                        busInfo.ICRepDone = invTypeBuf[n + 4];
+                        busInfo.ICBuyInv = invTypeBuf[n + 5];
+                        busInfo.ICRetInv = invTypeBuf[n + 6];
+                        busInfo.Reserve = invTypeBuf[n + 7];
                         // The date bytes are BCD, so the hex text is the digits themselves: 0x20
                         // 0x24 0x03 0x15 0x10 0x30 gives "2024-03-15 10:30".
-                        busInfo.LastRepDate = BitConverter.ToString(temp1, (n + 8), 1) + BitConverter.ToString(temp1, n + 8 + 1, 1) + "-" + BitConverter.ToString(temp1, n + 8 + 2, 1) + "-" + BitConverter.ToString(temp1, n + 8 + 3, 1) + " " + BitConverter.ToString(temp1, n + 8 + 4, 1) + ":" + BitConverter.ToString(temp1, n + 8 + 5, 1);
-                        busInfo.NextRepDate = BitConverter.ToString(temp1, (n + 14), 1) + BitConverter.ToString(temp1, n + 14 + 1, 1) + "-" + BitConverter.ToString(temp1, n + 14 + 2, 1) + "-" + BitConverter.ToString(temp1, n + 14 + 3, 1);
-                        busInfo.LockedDate = BitConverter.ToString(temp1, (n + 18), 1) + BitConverter.ToString(temp1, n + 18 + 1, 1) + "-" + BitConverter.ToString(temp1, n + 18 + 2, 1) + "-" + BitConverter.ToString(temp1, n + 18 + 3, 1);
-                        busInfo.JSPRepInfo = temp1[n + 22];
-                        busInfo.JSPRepDone = temp1[n + 23];
-                        busInfo.JSPBuyInv = temp1[n + 24];
-                        busInfo.JSPRetInv = temp1[n + 25];
+                        busInfo.LastRepDate = BitConverter.ToString(invTypeBuf, (n + 8), 1) + BitConverter.ToString(invTypeBuf, n + 8 + 1, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 8 + 2, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 8 + 3, 1) + " " + BitConverter.ToString(invTypeBuf, n + 8 + 4, 1) + ":" + BitConverter.ToString(invTypeBuf, n + 8 + 5, 1);
+                        busInfo.NextRepDate = BitConverter.ToString(invTypeBuf, (n + 14), 1) + BitConverter.ToString(invTypeBuf, n + 14 + 1, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 14 + 2, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 14 + 3, 1);
+                        busInfo.LockedDate = BitConverter.ToString(invTypeBuf, (n + 18), 1) + BitConverter.ToString(invTypeBuf, n + 18 + 1, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 18 + 2, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 18 + 3, 1);
+                        busInfo.JSPRepInfo = invTypeBuf[n + 22];
+                        busInfo.JSPRepDone = invTypeBuf[n + 23];
+                        busInfo.JSPBuyInv = invTypeBuf[n + 24];
+                        busInfo.JSPRetInv = invTypeBuf[n + 25];
                         _stateInfo.InvTypeInfo.Add(busInfo);
                         Log.Debug(string.Format("开卡状态：票种类别{0}，上个抄税日{1},下个抄税日{2}，锁死日{3}", type, busInfo.LastRepDate, busInfo.NextRepDate, busInfo.LockedDate));
                     }
@@ -705,9 +705,9 @@ namespace Alritec.FTaxBase
                                     pzsq.InvAmountLimit = Convert.ToDouble(item[1]);
                                     pzsq.MonthAmountLimit = Convert.ToDouble(item[2]);
                                     pzsq.ReturnAmountLimit = Convert.ToDouble(item[3]);// 退稽天数
-                                    int TMPCOUNT = Convert.ToInt32(item[4]);
+                                    int rateCount = Convert.ToInt32(item[4]);
                                     string taxRateTemp = "";
-                                    for (int j = 0; j < TMPCOUNT; j++)
+                                    for (int j = 0; j < rateCount; j++)
                                     {
                                         TaxRateType taxtype = new TaxRateType();
                                         taxtype.Sm = item[4 + 1 + j * 2];
@@ -736,11 +736,11 @@ namespace Alritec.FTaxBase
                                         if (!string.IsNullOrEmpty(invTaxRateAuthResult))
                                         {
                                             invTaxRateAuthResult = invTaxRateAuthResult.TrimEnd(',');
-                                            string[] industryauth12Temp = invTaxRateAuthResult.Split(',');
-                                            foreach (string oneAuthtax12 in industryauth12Temp)
+                                            string[] taxRateAuthItems = invTaxRateAuthResult.Split(',');
+                                            foreach (string oneTaxRateAuth in taxRateAuthItems)
                                             {
                                                 TaxRateType taxtype12 = new TaxRateType();
-                                                taxtype12.Rate = double.Parse(oneAuthtax12) / 100;
+                                                taxtype12.Rate = double.Parse(oneTaxRateAuth) / 100;
                                                 pzsq.TaxRate2.Add(taxtype12);
                                             }
                                         }
@@ -775,7 +775,7 @@ namespace Alritec.FTaxBase
                     }
                 }
 
-                _invSQInfo.HYSQ = industryauth12;   //type7
+                _invSQInfo.HYSQ = industryAuth;   //type7
                 _invSQInfo.ZGJGDMMC = taxAuthdepart;  //type28
                 _invSQInfo.DJKHZC = businessauthdepart;//type29
                 _invSQInfo.PZHYSQ = pzhyAuth;//type30
