@@ -327,7 +327,6 @@ namespace Alritec.FTaxBase
                                 vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
                                 _oldTaxCode = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), vlen).Trim();
 
-                                string p_8 = _oldTaxCode;
                                 temp = temp + (vlen + 3);
                                 break;
                             }
@@ -1073,7 +1072,6 @@ namespace Alritec.FTaxBase
             }
             #endregion
 
-            DateTime minDate1XUpdate2 = new DateTime(2020, 3, 1, 0, 0, 1);
             DateTime minDate1X = new DateTime(2022, 1, 1, 0, 0, 1);
             // The 0.01 rate is added only when the device clock is before the cutoff and NSRXZ is
             // not "1". Otherwise the method returns here.
