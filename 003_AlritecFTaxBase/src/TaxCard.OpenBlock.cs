@@ -753,7 +753,7 @@ namespace Alritec.FTaxBase
                                     if (taxRateTemp.IndexOf("0.17;") >= 0 && taxRateTemp.IndexOf("0.16;") < 0)
                                     {
                                         TaxRateType taxtype_zzs = new TaxRateType();
-                                        taxtype_zzs.Rate = 0.16;
+                                        taxtype_zzs.Rate = ZzTaxRate;
                                         pzsq.TaxRate.Add(taxtype_zzs);
                                         Log.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxtype_zzs.Rate));
                                     }
@@ -762,7 +762,7 @@ namespace Alritec.FTaxBase
                                         if (taxRateTemp.IndexOf("0.10;") < 0 || taxRateTemp.IndexOf("0.1;") < 0)
                                         {
                                             TaxRateType taxtype_zzs = new TaxRateType();
-                                            taxtype_zzs.Rate = 0.10;
+                                            taxtype_zzs.Rate = PsTaxRate;
                                             pzsq.TaxRate.Add(taxtype_zzs);
                                             Log.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxtype_zzs.Rate));
                                         }
