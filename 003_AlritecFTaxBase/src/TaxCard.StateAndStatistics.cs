@@ -303,9 +303,9 @@ namespace Alritec.FTaxBase
             }
             Log.Debug(string.Format("状态查询：是否主机{0}，开票机号{1}，开票机数量{2}", _stateInfo.IsMainMachine, _machine, _stateInfo.MachineNumber));
             //票种列表
-            InvTypeInfo hy = _stateInfo[(InvoiceType)InvoiceType.transportation];//获取货物运输
+            InvTypeInfo hy = _stateInfo[InvoiceType.transportation];//获取货物运输
             Log.Debug("货运刷新状态：上个抄税日" + hy.LastRepDate + ",下个抄税日" + hy.NextRepDate + "，锁死日" + hy.LockedDate);
-            InvTypeInfo jdc=_stateInfo[(InvoiceType)InvoiceType.vehiclesales]; 
+            InvTypeInfo jdc=_stateInfo[InvoiceType.vehiclesales]; 
            Log.Debug("机动车刷新状态：上个抄税日" + jdc.LastRepDate + ",下个抄税日" + jdc.NextRepDate + "，锁死日" + jdc.LockedDate);
             return _stateInfo;
         }
