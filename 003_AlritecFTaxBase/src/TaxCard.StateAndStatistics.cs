@@ -642,8 +642,8 @@ namespace Alritec.FTaxBase
                 result.Add(iv);
             }
 
-            long openTax = GetInvCount(Year, Month);
-            for (int i = 0; i < openTax; i++)
+            long invCount = GetInvCount(Year, Month);
+            for (int i = 0; i < invCount; i++)
             {
                 InvDetail inv = GetInvoice(i);
                 for (int j = 0; j < result.Count; j++)
@@ -827,8 +827,8 @@ namespace Alritec.FTaxBase
                 result.Add(iv);
             }
 
-            long openTax = GetInvCount(Year, Month);
-            for (int i = 0; i < openTax; i++)
+            long invCount = GetInvCount(Year, Month);
+            for (int i = 0; i < invCount; i++)
             {
                 InvDetail inv = GetInvoice(i);
                 for (int j = 0; j < result.Count; j++)
