@@ -44,8 +44,8 @@ namespace Alritec.FTaxBase
             // The high byte of the machine number sits at offset 1 and the low byte at offset 45,
             // so bytes 0x01 and 0x02 give 258. Offset 1 is also inside the two bytes logged as the
             // limit above.
-            ushort TMPcode = Convert.ToUInt16(outPara[1] * 256);
-            _stateInfo.MachineNumber = Convert.ToUInt16(outPara[45] + TMPcode);
+            ushort machineNumberHigh = Convert.ToUInt16(outPara[1] * 256);
+            _stateInfo.MachineNumber = Convert.ToUInt16(outPara[45] + machineNumberHigh);
             //是否主机
             if (_stateInfo.IsMainMachine > 0)
             {
@@ -183,7 +183,7 @@ namespace Alritec.FTaxBase
             {
                 temp++;
                 string invAuth_common = "";//票种授权
-                string industryauth12 = "";
+                string industryAuth = "";
                 string taxAuthdepart = "";  //主管税务机关代码
                 string businessauthdepart = "";  //登记户类型明称
                 string pzhyAuth = "";  //票种行业授权 Type30
@@ -255,12 +255,11 @@ namespace Alritec.FTaxBase
                                             // Each rate entry is a 3-byte code followed by a
                                             // 3-byte rate in thousandths, read as 4 bytes and
                                             // masked to 24 bits. For example, 170 becomes "0.17".
-                                            uint p_4 = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6));
-                                            invAuth_common = invAuth_common + PadL(Convert.ToUInt32(p_4 % 0x01000000).ToString(), 6, '0') + "-";
-                                            p_4 = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6 + 3));
-                                            p_4 = p_4 % 0x01000000;
-                                            double rtemp = p_4;
-                                            invAuth_common = invAuth_common + (rtemp / 1000.0).ToString() + "-";
+                                            uint entryValue = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6));
+                                            invAuth_common = invAuth_common + PadL((entryValue % 0x01000000).ToString(), 6, '0') + "-";
+                                            entryValue = BitConverter.ToUInt32(outPara, (237 + 20 + temp + j + i * 6 + 3));
+                                            entryValue = entryValue % 0x01000000;
+                                            invAuth_common = invAuth_common + (entryValue / 1000.0).ToString() + "-";
                                         }
                                         invAuth_common = invAuth_common + ",";
                                         j = j + 20 + 6 * Num;
@@ -291,12 +290,12 @@ namespace Alritec.FTaxBase
                                     int position = 0;
                                     for (int i = 0; i < nCount; i++)
                                     {
-                                        uint p_1 = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
-                                        industryauth12 = industryauth12 + Convert.ToUInt32(p_1 % 0x01000000).ToString();
-                                        industryauth12 = industryauth12 + PadL((p_1).ToString(), 6, '0') + ",";
-                                        byte p_2 = outPara[237 + 1 + 3 + 3 + temp + position];
-                                        industryauth12 = industryauth12 + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, p_2) + ",";
-                                        position = position + 4 + p_2;
+                                        uint industryCode = BitConverter.ToUInt32(outPara, (237 + 1 + 3 + temp + position)) % 0x01000000;
+                                        industryAuth = industryAuth + (industryCode % 0x01000000).ToString();
+                                        industryAuth = industryAuth + PadL((industryCode).ToString(), 6, '0') + ",";
+                                        byte industryNameLength = outPara[237 + 1 + 3 + 3 + temp + position];
+                                        industryAuth = industryAuth + System.Text.Encoding.Default.GetString(outPara, 237 + 1 + 3 + 3 + 1 + temp + position, industryNameLength) + ",";
+                                        position = position + 4 + industryNameLength;
                                     }
                                 }
                             }
@@ -307,19 +306,19 @@ namespace Alritec.FTaxBase
                             {
                                 Log.Debug("========解析主管机关代码、名称");
                                 vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
-                                UInt64 p_5 = BitConverter.ToUInt64(outPara, (237 + 1 + 2 + temp));
+                                UInt64 authorityCode = BitConverter.ToUInt64(outPara, (237 + 1 + 2 + temp));
                                 // 1099511627776 is 2^40, so only the low 5 bytes are kept as the
                                 // authority code, and the text after them is vlen-5 bytes long.
-                                taxAuthdepart = taxAuthdepart + Convert.ToString(p_5 % 1099511627776) + ",";
-                                string p_6 = Encoding.Default.GetString(outPara, (237 + 1 + 2 + 5 + temp), (vlen - 5)).Trim();
-                                taxAuthdepart = taxAuthdepart + p_6;
+                                taxAuthdepart = taxAuthdepart + Convert.ToString(authorityCode % 1099511627776) + ",";
+                                string authorityName = Encoding.Default.GetString(outPara, (237 + 1 + 2 + 5 + temp), (vlen - 5)).Trim();
+                                taxAuthdepart = taxAuthdepart + authorityName;
                                 temp = temp + (vlen + 3);
                                 break;
                             }
                         case 29://登记户类型
                             vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
-                            string p_7 = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), vlen).Trim();
-                            businessauthdepart = businessauthdepart + p_7;
+                            string registrationType = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), vlen).Trim();
+                            businessauthdepart = businessauthdepart + registrationType;
                             temp = temp + (vlen + 3);
                             break;
                         case 34://旧税号标志
@@ -328,7 +327,6 @@ namespace Alritec.FTaxBase
                                 vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
                                 _oldTaxCode = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), vlen).Trim();
 
-                                string p_8 = _oldTaxCode;
                                 temp = temp + (vlen + 3);
                                 break;
                             }
@@ -353,14 +351,14 @@ namespace Alritec.FTaxBase
                                         position++;
                                         for (int i = 0; i < Num; i++)
                                         {
-                                            byte p_10 = outPara[237 + 1 + 2 + temp + position];
+                                            byte firstTextLength = outPara[237 + 1 + 2 + temp + position];
                                             position++;
-                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, p_10) + "-";
-                                            position = position + p_10;
-                                            byte p_11 = outPara[237 + 1 + 2 + temp + position];
+                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, firstTextLength) + "-";
+                                            position = position + firstTextLength;
+                                            byte secondTextLength = outPara[237 + 1 + 2 + temp + position];
                                             position++;
-                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, p_11) + "-";
-                                            position = position + p_11;
+                                            pzhyAuth = pzhyAuth + Encoding.Default.GetString(outPara, 237 + 1 + 2 + temp + position, secondTextLength) + "-";
+                                            position = position + secondTextLength;
                                         }
                                         pzhyAuth = pzhyAuth + ",";
                                     }
@@ -374,8 +372,8 @@ namespace Alritec.FTaxBase
                             vlen = BitConverter.ToUInt16(outPara, (237 + 1 + temp));
                             // This decodes the whole rest of the buffer and then trims it.
                             // Substring throws if vlen is longer than what remains after trimming.
-                            string p_12 = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), outPara.Length - 237 - 1 - 2 - temp).Trim();
-                            zpfpAuth = p_12.Substring(0, vlen);
+                            string remainingText = Encoding.Default.GetString(outPara, (237 + 1 + 2 + temp), outPara.Length - 237 - 1 - 2 - temp).Trim();
+                            zpfpAuth = remainingText.Substring(0, vlen);
                             temp = temp + (vlen + 3);
                             break;
                         case 33://发行时间，机动车type=12，新增电子发票，电子percel发票
@@ -601,11 +599,11 @@ namespace Alritec.FTaxBase
                 if (codetemp.Length == 1) { codetemp = "0" + codetemp; }
                 _regionCode += codetemp;
 
-                byte[] temp1 = new byte[208];	//密文从4101开始
+                byte[] invTypeBuf = new byte[208];	//密文从4101开始
 
                 for (int i = 0; i < 208; i++)
                 {
-                    temp1[i] = outPara[i + 4101];
+                    invTypeBuf[i] = outPara[i + 4101];
                 }
                 _stateInfo.InvTypeInfo.Clear();
                 Log.Debug("清除26*8字节授权信息");
@@ -614,28 +612,28 @@ namespace Alritec.FTaxBase
                 for (int i = 0; i < 8; i++)
                 {
                     int n = i * 26;
-                    int type = temp1[n];
+                    int type = invTypeBuf[n];
                     if (type == (int)InvoiceType.transportation || type == (int)InvoiceType.vehiclesales || type == (int)InvoiceType.Electronic || type == (int)InvoiceType.volticket || type == (int)InvoiceType.secondhandcar || type == (int)InvoiceType.ElSpecial)
                     {
                         Log.Debug("新加类型：" + type.ToString());
                         InvTypeInfo busInfo = new InvTypeInfo();
-                        busInfo.InvType = temp1[n];
-                        busInfo.IsRepTime = temp1[n + 1];
-                        busInfo.IsLockTime = temp1[n + 2];
-                        busInfo.ICRepInfo = temp1[n + 3];
-                        busInfo.ICRepDone = temp1[n + 4];
-                        busInfo.ICBuyInv = temp1[n + 5];
-                        busInfo.ICRetInv = temp1[n + 6];
-                        busInfo.Reserve = temp1[n + 7];
+                        busInfo.InvType = invTypeBuf[n];
+                        busInfo.IsRepTime = invTypeBuf[n + 1];
+                        busInfo.IsLockTime = invTypeBuf[n + 2];
+                        busInfo.ICRepInfo = invTypeBuf[n + 3];
+                        busInfo.ICRepDone = invTypeBuf[n + 4];
+                        busInfo.ICBuyInv = invTypeBuf[n + 5];
+                        busInfo.ICRetInv = invTypeBuf[n + 6];
+                        busInfo.Reserve = invTypeBuf[n + 7];
                         // The date bytes are BCD, so the hex text is the digits themselves: 0x20
                         // 0x24 0x03 0x15 0x10 0x30 gives "2024-03-15 10:30".
-                        busInfo.LastRepDate = BitConverter.ToString(temp1, (n + 8), 1) + BitConverter.ToString(temp1, n + 8 + 1, 1) + "-" + BitConverter.ToString(temp1, n + 8 + 2, 1) + "-" + BitConverter.ToString(temp1, n + 8 + 3, 1) + " " + BitConverter.ToString(temp1, n + 8 + 4, 1) + ":" + BitConverter.ToString(temp1, n + 8 + 5, 1);
-                        busInfo.NextRepDate = BitConverter.ToString(temp1, (n + 14), 1) + BitConverter.ToString(temp1, n + 14 + 1, 1) + "-" + BitConverter.ToString(temp1, n + 14 + 2, 1) + "-" + BitConverter.ToString(temp1, n + 14 + 3, 1);
-                        busInfo.LockedDate = BitConverter.ToString(temp1, (n + 18), 1) + BitConverter.ToString(temp1, n + 18 + 1, 1) + "-" + BitConverter.ToString(temp1, n + 18 + 2, 1) + "-" + BitConverter.ToString(temp1, n + 18 + 3, 1);
-                        busInfo.JSPRepInfo = temp1[n + 22];
-                        busInfo.JSPRepDone = temp1[n + 23];
-                        busInfo.JSPBuyInv = temp1[n + 24];
-                        busInfo.JSPRetInv = temp1[n + 25];
+                        busInfo.LastRepDate = BitConverter.ToString(invTypeBuf, (n + 8), 1) + BitConverter.ToString(invTypeBuf, n + 8 + 1, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 8 + 2, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 8 + 3, 1) + " " + BitConverter.ToString(invTypeBuf, n + 8 + 4, 1) + ":" + BitConverter.ToString(invTypeBuf, n + 8 + 5, 1);
+                        busInfo.NextRepDate = BitConverter.ToString(invTypeBuf, (n + 14), 1) + BitConverter.ToString(invTypeBuf, n + 14 + 1, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 14 + 2, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 14 + 3, 1);
+                        busInfo.LockedDate = BitConverter.ToString(invTypeBuf, (n + 18), 1) + BitConverter.ToString(invTypeBuf, n + 18 + 1, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 18 + 2, 1) + "-" + BitConverter.ToString(invTypeBuf, n + 18 + 3, 1);
+                        busInfo.JSPRepInfo = invTypeBuf[n + 22];
+                        busInfo.JSPRepDone = invTypeBuf[n + 23];
+                        busInfo.JSPBuyInv = invTypeBuf[n + 24];
+                        busInfo.JSPRetInv = invTypeBuf[n + 25];
                         _stateInfo.InvTypeInfo.Add(busInfo);
                         Log.Debug(string.Format("开卡状态：票种类别{0}，上个抄税日{1},下个抄税日{2}，锁死日{3}", type, busInfo.LastRepDate, busInfo.NextRepDate, busInfo.LockedDate));
                     }
@@ -706,9 +704,9 @@ namespace Alritec.FTaxBase
                                     pzsq.InvAmountLimit = Convert.ToDouble(item[1]);
                                     pzsq.MonthAmountLimit = Convert.ToDouble(item[2]);
                                     pzsq.ReturnAmountLimit = Convert.ToDouble(item[3]);// 退稽天数
-                                    int TMPCOUNT = Convert.ToInt32(item[4]);
+                                    int rateCount = Convert.ToInt32(item[4]);
                                     string taxRateTemp = "";
-                                    for (int j = 0; j < TMPCOUNT; j++)
+                                    for (int j = 0; j < rateCount; j++)
                                     {
                                         TaxRateType taxtype = new TaxRateType();
                                         taxtype.Sm = item[4 + 1 + j * 2];
@@ -737,11 +735,11 @@ namespace Alritec.FTaxBase
                                         if (!string.IsNullOrEmpty(invTaxRateAuthResult))
                                         {
                                             invTaxRateAuthResult = invTaxRateAuthResult.TrimEnd(',');
-                                            string[] industryauth12Temp = invTaxRateAuthResult.Split(',');
-                                            foreach (string oneAuthtax12 in industryauth12Temp)
+                                            string[] taxRateAuthItems = invTaxRateAuthResult.Split(',');
+                                            foreach (string oneTaxRateAuth in taxRateAuthItems)
                                             {
                                                 TaxRateType taxtype12 = new TaxRateType();
-                                                taxtype12.Rate = double.Parse(oneAuthtax12) / 100;
+                                                taxtype12.Rate = double.Parse(oneTaxRateAuth) / 100;
                                                 pzsq.TaxRate2.Add(taxtype12);
                                             }
                                         }
@@ -755,7 +753,7 @@ namespace Alritec.FTaxBase
                                     if (taxRateTemp.IndexOf("0.17;") >= 0 && taxRateTemp.IndexOf("0.16;") < 0)
                                     {
                                         TaxRateType taxtype_zzs = new TaxRateType();
-                                        taxtype_zzs.Rate = 0.16;
+                                        taxtype_zzs.Rate = ZzTaxRate;
                                         pzsq.TaxRate.Add(taxtype_zzs);
                                         Log.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxtype_zzs.Rate));
                                     }
@@ -764,7 +762,7 @@ namespace Alritec.FTaxBase
                                         if (taxRateTemp.IndexOf("0.10;") < 0 || taxRateTemp.IndexOf("0.1;") < 0)
                                         {
                                             TaxRateType taxtype_zzs = new TaxRateType();
-                                            taxtype_zzs.Rate = 0.10;
+                                            taxtype_zzs.Rate = PsTaxRate;
                                             pzsq.TaxRate.Add(taxtype_zzs);
                                             Log.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxtype_zzs.Rate));
                                         }
@@ -776,7 +774,7 @@ namespace Alritec.FTaxBase
                     }
                 }
 
-                _invSQInfo.HYSQ = industryauth12;   //type7
+                _invSQInfo.HYSQ = industryAuth;   //type7
                 _invSQInfo.ZGJGDMMC = taxAuthdepart;  //type28
                 _invSQInfo.DJKHZC = businessauthdepart;//type29
                 _invSQInfo.PZHYSQ = pzhyAuth;//type30
@@ -1074,7 +1072,6 @@ namespace Alritec.FTaxBase
             }
             #endregion
 
-            DateTime minDate1XUpdate2 = new DateTime(2020, 3, 1, 0, 0, 1);
             DateTime minDate1X = new DateTime(2022, 1, 1, 0, 0, 1);
             // The 0.01 rate is added only when the device clock is before the cutoff and NSRXZ is
             // not "1". Otherwise the method returns here.
