@@ -648,9 +648,7 @@ namespace Alritec.FTaxBase
                 string str = string.Empty;
                 if (string.IsNullOrWhiteSpace(str))
                 {
-                    string s = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\fwkp.exe";
-                    string s2 = "Path";
-                    str = (string)Registry.GetValue(s, s2, "");
+                    str = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\fwkp.exe", "Path", "");
                 }
                 return str;
             }
