@@ -149,7 +149,7 @@ namespace Alritec.FTaxBase
             InvLimit = CommonTool.ToPow10(buf[20]);
             SaledDate = CommonTool.AcqTaxDateTime(buf[21], buf[22], buf[23], buf[24]);
             BuyNumber = BitConverter.ToUInt16(buf, 25);
-            Status = (char)(buf[27] + (byte)0x36);
+            Status = (char)(buf[27] + 0x36);
         }
     }
 
