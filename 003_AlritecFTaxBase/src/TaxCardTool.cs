@@ -143,8 +143,7 @@ namespace Alritec.FTaxBase
 
                 foreach (XmlNode node in param.ChildNodes)
                 {
-                    string name = node.Name;
-                    switch (name)
+                    switch (node.Name)
                     {
                         case "LastRepDate":
                             if (node.InnerXml.Length == 0)
@@ -185,8 +184,7 @@ namespace Alritec.FTaxBase
 
                 foreach (XmlNode node in param.ChildNodes)
                 {
-                    string name = node.Name;
-                    switch (name)
+                    switch (node.Name)
                     {
                         case "LastRepDate":
                             list.Add(ObjectToInt(node.InnerXml));
@@ -215,8 +213,7 @@ namespace Alritec.FTaxBase
 
                 foreach (XmlNode node in param.ChildNodes)
                 {
-                    string name = node.Name;
-                    switch (name)
+                    switch (node.Name)
                     {
                         case "Amount":
                             detail.Amount = ObjectToDouble(node.InnerXml);
@@ -310,8 +307,7 @@ namespace Alritec.FTaxBase
 
                 foreach (XmlNode node in param.ChildNodes)
                 {
-                    string name = node.Name;
-                    switch (name)
+                    switch (node.Name)
                     {
                         case "Kind":
                             unlockInvoice.Kind = ObjectToInt(node.InnerXml);
@@ -374,8 +370,7 @@ namespace Alritec.FTaxBase
                         InvoiceAmountType type = new InvoiceAmountType();
                         foreach (XmlNode node in param.ChildNodes)
                         {
-                            string name = node.Name;
-                            switch (name)
+                            switch (node.Name)
                             {
                                 case "InvType":
                                     type.InvType = node.InnerXml;
@@ -410,8 +405,7 @@ namespace Alritec.FTaxBase
                     ClearCardInfo info = new ClearCardInfo();
                     foreach (XmlNode node in param.ChildNodes)
                     {
-                        string name = node.Name;
-                        switch (name)
+                        switch (node.Name)
                         {
                             case "InvKind":
                                 info.InvKind = (ushort)ObjectToInt(node.InnerXml);
@@ -443,8 +437,7 @@ namespace Alritec.FTaxBase
 
                 foreach (XmlNode node in param.ChildNodes)
                 {
-                    string name = node.Name;
-                    switch (name)
+                    switch (node.Name)
                     {
                         case "InvKind":
                             info.InvKind = (ushort)ObjectToInt(node.InnerXml);
@@ -498,8 +491,7 @@ namespace Alritec.FTaxBase
                     InvVolumeFace fcae = new InvVolumeFace();
                     foreach (XmlNode node in info.ChildNodes)
                     {
-                        string name = node.Name;
-                        switch (name)
+                        switch (node.Name)
                         {
                             case "InvNo":
                                 fcae.InvNo = (uint)ObjectToInt(node.InnerXml);
@@ -569,8 +561,7 @@ namespace Alritec.FTaxBase
                     InvSimpleDetail simple = new InvSimpleDetail();
                     foreach (XmlNode node in info.ChildNodes)
                     {
-                        string name = node.Name;
-                        switch (name)
+                        switch (node.Name)
                         {
                             case "InvNo":
                                 simple.InvNo = (uint)ObjectToInt(node.InnerXml);
