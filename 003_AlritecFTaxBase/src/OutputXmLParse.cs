@@ -44,8 +44,8 @@ namespace Alritec.FTaxBase
         public OutputXmLParse(string funID)
         {
             _xmlDoc = new XmlDocument();
-            XmlDeclaration x4 = _xmlDoc.CreateXmlDeclaration("1.0", "GBK", "");
-            _xmlDoc.AppendChild(x4);
+            XmlDeclaration declaration = _xmlDoc.CreateXmlDeclaration("1.0", "GBK", "");
+            _xmlDoc.AppendChild(declaration);
 
             // An empty namespace keeps xmlns attributes out of the output.
             kpserver = _xmlDoc.CreateElement("kpserver", "");
@@ -81,7 +81,7 @@ namespace Alritec.FTaxBase
             XmlElement xmlNode = _xmlDoc.CreateElement(key);
             // InnerText escapes characters such as < and &.
             xmlNode.InnerText = value;
-            return (XmlNode)xmlNode;
+            return xmlNode;
         }
 
         /// <summary>
