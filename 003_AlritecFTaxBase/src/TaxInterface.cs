@@ -12,13 +12,13 @@ namespace Alritec.FTaxBase
         {
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes("KEY_PLHD");
+                byte[] rgbKey = Encoding.UTF8.GetBytes("KEY_PLHD");
                 byte[] rgbIV = Encoding.UTF8.GetBytes("IV__PLHD");
                 DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
                 MemoryStream baseStream = new MemoryStream();
-                CryptoStream stream2 = new CryptoStream(baseStream, provider.CreateEncryptor(bytes, rgbIV), CryptoStreamMode.Write);
-                stream2.Write(inputByteArray, 0, inputByteArray.Length);
-                stream2.FlushFinalBlock();
+                CryptoStream cryptoStream = new CryptoStream(baseStream, provider.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                cryptoStream.Write(inputByteArray, 0, inputByteArray.Length);
+                cryptoStream.FlushFinalBlock();
                 return baseStream.ToArray();
             }
             catch
@@ -31,13 +31,13 @@ namespace Alritec.FTaxBase
         {
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes("KEY_PLHD");
+                byte[] rgbKey = Encoding.UTF8.GetBytes("KEY_PLHD");
                 byte[] rgbIV = Encoding.UTF8.GetBytes("IV__PLHD");
                 DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
                 MemoryStream baseStream = new MemoryStream();
-                CryptoStream stream2 = new CryptoStream(baseStream, provider.CreateDecryptor(bytes, rgbIV), CryptoStreamMode.Write);
-                stream2.Write(inputByteArray, 0, inputByteArray.Length);
-                stream2.FlushFinalBlock();
+                CryptoStream cryptoStream = new CryptoStream(baseStream, provider.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                cryptoStream.Write(inputByteArray, 0, inputByteArray.Length);
+                cryptoStream.FlushFinalBlock();
                 return baseStream.ToArray();
             }
             catch
