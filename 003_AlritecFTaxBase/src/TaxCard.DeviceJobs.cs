@@ -67,7 +67,7 @@ namespace Alritec.FTaxBase
                     {
                         // Offset 1000 in the parameter buffer carries the invoice type, and is
                         // written only when the DHYBZ flag is Z or Y.
-                        InPara[1000] = Convert.ToByte((int)invType);
+                        InPara[1000] = Convert.ToByte(invType);
                     }
                 }
                 // Offset 0x3e9 (1001) carries the reporting kind right after the invoice type
@@ -236,8 +236,7 @@ namespace Alritec.FTaxBase
                 tbc.Add("Zdh", this._taxZDH);
                 tbc.Add("Status", this._taxStatus);
                 tbc.Add("Type", type.ToString());
-                int invKind2 = invKind;
-                tbc.Add("Fpzl", invKind2.ToString());
+                tbc.Add("Fpzl", invKind.ToString());
                 // The client flag is the MAC address unless the card type starts with _CARDTYPE,
                 // in which case it is built from the tax code, kpjh and the terminal number.
                 if (!cardType.StartsWith(_CARDTYPE))
@@ -785,7 +784,7 @@ namespace Alritec.FTaxBase
                     byte state = _OutPara[offset + 8];
                     // Status is the raw state byte shifted by 0x36, so state 0 becomes the
                     // character '6' and state 1 becomes '7'.
-                    invItem.Status = (char)(_OutPara[offset + 8] + (byte)0x36);
+                    invItem.Status = (char)(_OutPara[offset + 8] + 0x36);
                     offset += 9;
                 }
                 _invStock.Add(invItem);
@@ -988,7 +987,7 @@ namespace Alritec.FTaxBase
                 }
                 else
                 {
-                    count = (int)BitConverter.ToUInt16(_OutPara, 0);
+                    count = BitConverter.ToUInt16(_OutPara, 0);
                     invCount.Add(count);
                     Log.Debug("GetHistMonInvCount()取历史月份发票张数=" + count);
                 }
