@@ -375,9 +375,9 @@ namespace Alritec.FTaxBase
                         return _invStock = new List<InvVolumeApp>();
                     }
                     byte[] byteDataBuf = TaxCardTool.FromBase64String(retComand["DataBuf"]);
-                    string[] byteInvStock = Encoding.GetEncoding("GBK").GetString(byteDataBuf).Split(';');
+                    string[] strInvStock = Encoding.GetEncoding("GBK").GetString(byteDataBuf).Split(';');
                     List<InvVolumeApp> InvStock = new List<InvVolumeApp>();
-                    foreach (string strItem in byteInvStock)
+                    foreach (string strItem in strInvStock)
                     {
                         byte[] item = Convert.FromBase64String(strItem);
                         InvVolumeApp invProp = new InvVolumeApp();
@@ -433,17 +433,17 @@ namespace Alritec.FTaxBase
                         invStockNowOld.Add(invItem);
                     }
                 }
-                string coinstr = string.Empty;
+                string langTag = string.Empty;
                 switch (type)
                 {
                     case "1":
-                        coinstr = "JSP";
+                        langTag = "JSP";
                         break;
                     case "2":
-                        coinstr = "BSP";
+                        langTag = "BSP";
                         break;
                     case "3":
-                        coinstr = "NInvoiceFunction";
+                        langTag = "NInvoiceFunction";
                         break;
                 }
                 List<InvVolumeApp> invStockReturn = new List<InvVolumeApp>();
@@ -451,7 +451,7 @@ namespace Alritec.FTaxBase
                 byte[] InPara = GetParaBuffer(0x0A, 0x00, InList);
                 // The language tag is written from offset 1000 of the buffer; an unknown type
                 // leaves it empty.
-                Encoding.GetEncoding("GB18030").GetBytes(coinstr).CopyTo(InPara, 1000);
+                Encoding.GetEncoding("GB18030").GetBytes(langTag).CopyTo(InPara, 1000);
                 _retCode = CallTax(InPara, _OutPara);
                 if (RetCode == 0)
                 {
@@ -593,23 +593,23 @@ namespace Alritec.FTaxBase
                 List<String> InList = new List<String>();
                 if (DriverState != DrvState.dsInvReturn)
                 {
-                    string coinstr = string.Empty;
+                    string langTag = string.Empty;
                     switch (type)
                     {
                         case "1":
-                            coinstr = "JSP";
+                            langTag = "JSP";
                             break;
                         case "2":
-                            coinstr = "BSP";
+                            langTag = "BSP";
                             break;
                         case "3":
-                            coinstr = "NInvoiceFunction";
+                            langTag = "NInvoiceFunction";
                             break;
                     }
                     InList.Add(type);
                     InList.Add(Volume.ToString());
                     byte[] InPara = GetParaBuffer(0x0d, 0x00, InList);
-                    Encoding.GetEncoding("GB18030").GetBytes(coinstr).CopyTo(InPara, 1000);
+                    Encoding.GetEncoding("GB18030").GetBytes(langTag).CopyTo(InPara, 1000);
                     _retCode = CallTax(InPara, _OutPara);
                     // Device code 131 is passed on to callers as 9506.
                     if (RetCode == 131)
@@ -854,9 +854,9 @@ namespace Alritec.FTaxBase
             // months is sent as 1 and the previous month as 2.
             cmoth = cmoth + 1;
             byte[] InPara = GetParaBuffer(0x04, cmoth, null);
-            int num1 = CallTax(InPara, _OutPara);
-            Log.Error("GetInvCount() retCode=" + num1);
-            this._retCode = num1;
+            int retCode = CallTax(InPara, _OutPara);
+            Log.Error("GetInvCount() retCode=" + retCode);
+            this._retCode = retCode;
             if (RetCode == 0)
             {
                 InvQuantity = BitConverter.ToUInt32(_OutPara, 0);
