@@ -153,15 +153,15 @@ namespace Alritec.FTaxBase
                 Log.Debug("invCount： " + Year.ToString() + "," + Month.ToString() + "," + invCount.ToString());
                 for (int iMsgIndex = 0; iMsgIndex < invCount; iMsgIndex++)
                 {
-                    var tag = GetInvRoughly(iMsgIndex);
-                    Log.Debug("获取发票对象：" + (tag == null ? "发票对象为空" : "发票对象不为空"));
+                    var inv = GetInvRoughly(iMsgIndex);
+                    Log.Debug("获取发票对象：" + (inv == null ? "发票对象为空" : "发票对象不为空"));
 
                     // New cards filter by report period unless Peroid is 0 or less. Old cards take
                     // every invoice, because the period was already chosen when counting.
-                    if (_eCardType == ECardType.OldCard || Peroid <= 0 || tag.InvRepPeriod == Peroid)
+                    if (_eCardType == ECardType.OldCard || Peroid <= 0 || inv.InvRepPeriod == Peroid)
                     {
-                        Log.Debug("发票对象的发票种类：" + tag.InvType.ToString());
-                        InvAmountTaxStati invTaxStati = taxStatisData.InvTypeStatData((UInt16)tag.InvType);
+                        Log.Debug("发票对象的发票种类：" + inv.InvType.ToString());
+                        InvAmountTaxStati invTaxStati = taxStatisData.InvTypeStatData((UInt16)inv.InvType);
                         if (invTaxStati == null)
                         {
                             Log.Debug("InvAmountTaxStati对象为空");
@@ -174,10 +174,10 @@ namespace Alritec.FTaxBase
                         // An amount of exactly zero is counted as a positive invoice. A voided
                         // invoice stays in its sign's count and also adds to the matching waste
                         // count.
-                        if (tag.Amount >= 0)
+                        if (inv.Amount >= 0)
                         {
                             invTaxStati.PlusInvoiceNum += 1;
-                            if (tag.CancelFlag)
+                            if (inv.CancelFlag)
                             {
 
                                 invTaxStati.PlusInvWasteNum += 1;
@@ -186,7 +186,7 @@ namespace Alritec.FTaxBase
                         else
                         {
                             invTaxStati.NegativeInvoiceNum += 1;
-                            if (tag.CancelFlag)
+                            if (inv.CancelFlag)
                             {
                                 invTaxStati.NegativeInvWasteNum += 1;
                             }
@@ -196,7 +196,7 @@ namespace Alritec.FTaxBase
                         // If the buffer begins with "BarcodeKey", the text starts at byte 32.
                         // Otherwise the whole buffer is decoded. Both branches need OldTypeCode to
                         // be at least 10 bytes long.
-                        temptext = System.Text.Encoding.GetEncoding("GB18030").GetString(tag.OldTypeCode, 0, 10) == "BarcodeKey" ? System.Text.Encoding.GetEncoding("GB18030").GetString(tag.OldTypeCode, 32, tag.OldTypeCode.Length - 32) : System.Text.Encoding.GetEncoding("GB18030").GetString(tag.OldTypeCode);
+                        temptext = System.Text.Encoding.GetEncoding("GB18030").GetString(inv.OldTypeCode, 0, 10) == "BarcodeKey" ? System.Text.Encoding.GetEncoding("GB18030").GetString(inv.OldTypeCode, 32, inv.OldTypeCode.Length - 32) : System.Text.Encoding.GetEncoding("GB18030").GetString(inv.OldTypeCode);
                         if (temptext != null)
                         {
                             // The per-rate breakdown is on the third line, after the first 'V'
@@ -230,36 +230,36 @@ namespace Alritec.FTaxBase
                                                     case "":
                                                         break;
                                                     case "0.17":
-                                                        CalcMultiTaxClassData(tag, invTaxStati.TaxClass17, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
+                                                        CalcMultiTaxClassData(inv, invTaxStati.TaxClass17, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
                                                         break;
                                                     case "0.13":
-                                                        CalcMultiTaxClassData(tag, invTaxStati.TaxClass13, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
+                                                        CalcMultiTaxClassData(inv, invTaxStati.TaxClass13, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
                                                         break;
                                                     case "0.06":
-                                                        CalcMultiTaxClassData(tag, invTaxStati.TaxClass6, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
+                                                        CalcMultiTaxClassData(inv, invTaxStati.TaxClass6, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
                                                         break;
                                                     case "0.04":
-                                                        CalcMultiTaxClassData(tag, invTaxStati.TaxClass4, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
+                                                        CalcMultiTaxClassData(inv, invTaxStati.TaxClass4, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
                                                         break;
                                                     default:
-                                                        CalcMultiTaxClassData(tag, invTaxStati.TaxClassOther, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
+                                                        CalcMultiTaxClassData(inv, invTaxStati.TaxClassOther, Double.Parse(taxsub[1]), Double.Parse(taxsub[2]));
                                                         break;
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            CallTaxClassData(tag, invTaxStati, tag.TaxClass);
+                                            CallTaxClassData(inv, invTaxStati, inv.TaxClass);
                                         }
                                     }
                                     else
                                     {
-                                        CallTaxClassData(tag, invTaxStati, tag.TaxClass);
+                                        CallTaxClassData(inv, invTaxStati, inv.TaxClass);
                                     }
                                 }
                                 else
                                 {
-                                    CallTaxClassData(tag, invTaxStati, tag.TaxClass);
+                                    CallTaxClassData(inv, invTaxStati, inv.TaxClass);
                                 }
                                 // Totals are rebuilt from the five rate classes after each invoice.
                                 invTaxStati.Total.SJXSJE = invTaxStati.TaxClass17.SJXSJE + invTaxStati.TaxClass13.SJXSJE +
