@@ -161,7 +161,7 @@ namespace Alritec.FTaxBase
                     if (_eCardType == ECardType.OldCard || Peroid <= 0 || inv.InvRepPeriod == Peroid)
                     {
                         Log.Debug("发票对象的发票种类：" + inv.InvType.ToString());
-                        InvAmountTaxStati invTaxStati = taxStatisData.InvTypeStatData((UInt16)inv.InvType);
+                        InvAmountTaxStati invTaxStati = taxStatisData.InvTypeStatData(inv.InvType);
                         if (invTaxStati == null)
                         {
                             Log.Debug("InvAmountTaxStati对象为空");
