@@ -67,7 +67,7 @@ namespace Alritec.FTaxBase
                     {
                         // Offset 1000 in the parameter buffer carries the invoice type, and is
                         // written only when the DHYBZ flag is Z or Y.
-                        InPara[1000] = Convert.ToByte((int)invType);
+                        InPara[1000] = Convert.ToByte(invType);
                     }
                 }
                 // Offset 0x3e9 (1001) carries the reporting kind right after the invoice type
@@ -236,8 +236,7 @@ namespace Alritec.FTaxBase
                 tbc.Add("Zdh", this._taxZDH);
                 tbc.Add("Status", this._taxStatus);
                 tbc.Add("Type", type.ToString());
-                int invKind2 = invKind;
-                tbc.Add("Fpzl", invKind2.ToString());
+                tbc.Add("Fpzl", invKind.ToString());
                 // The client flag is the MAC address unless the card type starts with _CARDTYPE,
                 // in which case it is built from the tax code, kpjh and the terminal number.
                 if (!cardType.StartsWith(_CARDTYPE))
@@ -376,9 +375,9 @@ namespace Alritec.FTaxBase
                         return _invStock = new List<InvVolumeApp>();
                     }
                     byte[] byteDataBuf = TaxCardTool.FromBase64String(retComand["DataBuf"]);
-                    string[] byteInvStock = Encoding.GetEncoding("GBK").GetString(byteDataBuf).Split(';');
+                    string[] strInvStock = Encoding.GetEncoding("GBK").GetString(byteDataBuf).Split(';');
                     List<InvVolumeApp> InvStock = new List<InvVolumeApp>();
-                    foreach (string strItem in byteInvStock)
+                    foreach (string strItem in strInvStock)
                     {
                         byte[] item = Convert.FromBase64String(strItem);
                         InvVolumeApp invProp = new InvVolumeApp();
@@ -434,17 +433,17 @@ namespace Alritec.FTaxBase
                         invStockNowOld.Add(invItem);
                     }
                 }
-                string coinstr = string.Empty;
+                string langTag = string.Empty;
                 switch (type)
                 {
                     case "1":
-                        coinstr = "JSP";
+                        langTag = "JSP";
                         break;
                     case "2":
-                        coinstr = "BSP";
+                        langTag = "BSP";
                         break;
                     case "3":
-                        coinstr = "NInvoiceFunction";
+                        langTag = "NInvoiceFunction";
                         break;
                 }
                 List<InvVolumeApp> invStockReturn = new List<InvVolumeApp>();
@@ -452,7 +451,7 @@ namespace Alritec.FTaxBase
                 byte[] InPara = GetParaBuffer(0x0A, 0x00, InList);
                 // The language tag is written from offset 1000 of the buffer; an unknown type
                 // leaves it empty.
-                Encoding.GetEncoding("GB18030").GetBytes(coinstr).CopyTo(InPara, 1000);
+                Encoding.GetEncoding("GB18030").GetBytes(langTag).CopyTo(InPara, 1000);
                 _retCode = CallTax(InPara, _OutPara);
                 if (RetCode == 0)
                 {
@@ -594,23 +593,23 @@ namespace Alritec.FTaxBase
                 List<String> InList = new List<String>();
                 if (DriverState != DrvState.dsInvReturn)
                 {
-                    string coinstr = string.Empty;
+                    string langTag = string.Empty;
                     switch (type)
                     {
                         case "1":
-                            coinstr = "JSP";
+                            langTag = "JSP";
                             break;
                         case "2":
-                            coinstr = "BSP";
+                            langTag = "BSP";
                             break;
                         case "3":
-                            coinstr = "NInvoiceFunction";
+                            langTag = "NInvoiceFunction";
                             break;
                     }
                     InList.Add(type);
                     InList.Add(Volume.ToString());
                     byte[] InPara = GetParaBuffer(0x0d, 0x00, InList);
-                    Encoding.GetEncoding("GB18030").GetBytes(coinstr).CopyTo(InPara, 1000);
+                    Encoding.GetEncoding("GB18030").GetBytes(langTag).CopyTo(InPara, 1000);
                     _retCode = CallTax(InPara, _OutPara);
                     // Device code 131 is passed on to callers as 9506.
                     if (RetCode == 131)
@@ -785,7 +784,7 @@ namespace Alritec.FTaxBase
                     byte state = _OutPara[offset + 8];
                     // Status is the raw state byte shifted by 0x36, so state 0 becomes the
                     // character '6' and state 1 becomes '7'.
-                    invItem.Status = (char)(_OutPara[offset + 8] + (byte)0x36);
+                    invItem.Status = (char)(_OutPara[offset + 8] + 0x36);
                     offset += 9;
                 }
                 _invStock.Add(invItem);
@@ -855,9 +854,9 @@ namespace Alritec.FTaxBase
             // months is sent as 1 and the previous month as 2.
             cmoth = cmoth + 1;
             byte[] InPara = GetParaBuffer(0x04, cmoth, null);
-            int num1 = CallTax(InPara, _OutPara);
-            Log.Error("GetInvCount() retCode=" + num1);
-            this._retCode = num1;
+            int retCode = CallTax(InPara, _OutPara);
+            Log.Error("GetInvCount() retCode=" + retCode);
+            this._retCode = retCode;
             if (RetCode == 0)
             {
                 InvQuantity = BitConverter.ToUInt32(_OutPara, 0);
@@ -988,7 +987,7 @@ namespace Alritec.FTaxBase
                 }
                 else
                 {
-                    count = (int)BitConverter.ToUInt16(_OutPara, 0);
+                    count = BitConverter.ToUInt16(_OutPara, 0);
                     invCount.Add(count);
                     Log.Debug("GetHistMonInvCount()取历史月份发票张数=" + count);
                 }
