@@ -488,59 +488,59 @@ namespace Alritec.FTaxBase
             {
                 foreach (XmlNode info in infoList)
                 {
-                    InvVolumeFace fcae = new InvVolumeFace();
+                    InvVolumeFace face = new InvVolumeFace();
                     foreach (XmlNode node in info.ChildNodes)
                     {
                         switch (node.Name)
                         {
                             case "InvNo":
-                                fcae.InvNo = (uint)ObjectToInt(node.InnerXml);
+                                face.InvNo = (uint)ObjectToInt(node.InnerXml);
                                 break;
                             case "Remain":
-                                fcae.Remain = ObjectToushort(node.InnerXml);
+                                face.Remain = ObjectToushort(node.InnerXml);
                                 break;
                             case "BuyMonth":
-                                fcae.BuyMonth = ObjectToushort(node.InnerXml);
+                                face.BuyMonth = ObjectToushort(node.InnerXml);
                                 break;
                             case "BuyDay":
-                                fcae.BuyDay = ObjectToushort(node.InnerXml);
+                                face.BuyDay = ObjectToushort(node.InnerXml);
                                 break;
                             case "BuyHour":
-                                fcae.BuyHour = ObjectToushort(node.InnerXml);
+                                face.BuyHour = ObjectToushort(node.InnerXml);
                                 break;
                             case "BuyMinute":
-                                fcae.BuyMinute = ObjectToushort(node.InnerXml);
+                                face.BuyMinute = ObjectToushort(node.InnerXml);
                                 break;
                             case "InvCode":
-                                fcae.InvCode = node.InnerXml;
+                                face.InvCode = node.InnerXml;
                                 break;
                             case "Type":
-                                fcae.Type = ObjectToByte(node.InnerXml);
+                                face.Type = ObjectToByte(node.InnerXml);
                                 break;
                             case "InvLimit":
-                                fcae.InvLimit = ObjectToByte(node.InnerXml);
+                                face.InvLimit = ObjectToByte(node.InnerXml);
                                 break;
                             case "RetCentury":
-                                fcae.RetCentury = ObjectToByte(node.InnerXml);
+                                face.RetCentury = ObjectToByte(node.InnerXml);
                                 break;
                             case "RetYear":
-                                fcae.RetYear = ObjectToByte(node.InnerXml);
+                                face.RetYear = ObjectToByte(node.InnerXml);
                                 break;
                             case "RetMonth":
-                                fcae.RetMonth = ObjectToByte(node.InnerXml);
+                                face.RetMonth = ObjectToByte(node.InnerXml);
                                 break;
                             case "RetDay":
-                                fcae.RetDay = ObjectToByte(node.InnerXml);
+                                face.RetDay = ObjectToByte(node.InnerXml);
                                 break;
                             case "Count":
-                                fcae.Count = ObjectToushort(node.InnerXml);
+                                face.Count = ObjectToushort(node.InnerXml);
                                 break;
                             case "Flag":
-                                fcae.Flag = ObjectToByte(node.InnerXml);
+                                face.Flag = ObjectToByte(node.InnerXml);
                                 break;
                         }
                     }
-                    lst.Add(fcae);
+                    lst.Add(face);
                 }
                 return lst;
             }
