@@ -12,7 +12,7 @@ namespace Alritec.FTaxBase
     {
         private static TaxCard _instance;
         private static readonly object _padLock = new object();
-        private ClientBus _clientBuf;
+        private ClientBus _clientBus;
         private SQXXLIST _qylx;
 
         /// <summary>

@@ -545,97 +545,97 @@ namespace Alritec.FTaxBase
                 switch (Dict["id"])
                 {
                     case "C001":
-                        return _clientBuf.C001(Dict);
+                        return _clientBus.C001(Dict);
                     case "C002":
-                        return _clientBuf.C002(Dict);
+                        return _clientBus.C002(Dict);
                     case "C003":
-                        return _clientBuf.C003(Dict);
+                        return _clientBus.C003(Dict);
                     case "C004":
-                        return _clientBuf.C004(Dict);
+                        return _clientBus.C004(Dict);
                     case "C005":
-                        return _clientBuf.C005(Dict);
+                        return _clientBus.C005(Dict);
                     case "C006":
-                        return _clientBuf.C006(Dict);
+                        return _clientBus.C006(Dict);
                     case "C007":
-                        return _clientBuf.C007(Dict);
+                        return _clientBus.C007(Dict);
                     case "C008":
-                        return _clientBuf.C008(Dict);
+                        return _clientBus.C008(Dict);
                     case "C009":
-                        return _clientBuf.C009(Dict);
+                        return _clientBus.C009(Dict);
                     case "C010":
-                        return _clientBuf.C010(Dict);
+                        return _clientBus.C010(Dict);
                     case "C011":
-                        return _clientBuf.C011(Dict);
+                        return _clientBus.C011(Dict);
                     case "C012":
-                        return _clientBuf.C012(Dict);
+                        return _clientBus.C012(Dict);
                     case "C013":
-                        return _clientBuf.C013(Dict);
+                        return _clientBus.C013(Dict);
                     case "C014":
-                        return _clientBuf.C014(Dict);
+                        return _clientBus.C014(Dict);
                     case "C015":
-                        return _clientBuf.C015(Dict);
+                        return _clientBus.C015(Dict);
                     case "C016":
-                        return _clientBuf.C016(Dict);
+                        return _clientBus.C016(Dict);
                     case "C017":
-                        return _clientBuf.C017(Dict);
+                        return _clientBus.C017(Dict);
                     case "C018":
-                        return _clientBuf.C018(Dict);
+                        return _clientBus.C018(Dict);
                     case "C019":
-                        return _clientBuf.C019(Dict);
+                        return _clientBus.C019(Dict);
                     case "C020":
-                        return _clientBuf.C020(Dict);
+                        return _clientBus.C020(Dict);
                     case "C021":
-                        return _clientBuf.C021(Dict);
+                        return _clientBus.C021(Dict);
                     case "C022":
-                        return _clientBuf.C022(Dict);
+                        return _clientBus.C022(Dict);
                     case "C023":
-                        return _clientBuf.C023(Dict);
+                        return _clientBus.C023(Dict);
                     case "C024":
-                        return _clientBuf.C024(Dict);
+                        return _clientBus.C024(Dict);
                     case "C025":
-                        return _clientBuf.C025(Dict);
+                        return _clientBus.C025(Dict);
                     case "C026":
-                        return _clientBuf.C026(Dict);
+                        return _clientBus.C026(Dict);
                     case "C027":
-                        return _clientBuf.C027(Dict);
+                        return _clientBus.C027(Dict);
                     case "C028":
-                        return _clientBuf.C028(Dict);
+                        return _clientBus.C028(Dict);
                     case "C029":
-                        return _clientBuf.C029(Dict);
+                        return _clientBus.C029(Dict);
                     case "C030":
-                        return _clientBuf.C030(Dict);
+                        return _clientBus.C030(Dict);
                     case "C031":
-                        return _clientBuf.C031(Dict);
+                        return _clientBus.C031(Dict);
                     case "C032":
-                        return _clientBuf.C032(Dict);
+                        return _clientBus.C032(Dict);
                     case "C033":
-                        return _clientBuf.C033(Dict);
+                        return _clientBus.C033(Dict);
                     case "C035":
-                        return _clientBuf.C035(Dict);
+                        return _clientBus.C035(Dict);
                     case "C036":
-                        return _clientBuf.C036(Dict);
+                        return _clientBus.C036(Dict);
                     case "C037":
-                        return _clientBuf.C037(Dict);
+                        return _clientBus.C037(Dict);
                     case "C038":
-                        return _clientBuf.C038(Dict);
+                        return _clientBus.C038(Dict);
                     case "C039":
-                        return _clientBuf.C039(Dict);
+                        return _clientBus.C039(Dict);
                     case "C040":
-                        return _clientBuf.C040(Dict);
+                        return _clientBus.C040(Dict);
                     case "C041":
-                        return _clientBuf.C041(Dict);
+                        return _clientBus.C041(Dict);
                     case "C042":
-                        return _clientBuf.C042(Dict);
+                        return _clientBus.C042(Dict);
                     case "C043":
-                        return _clientBuf.C043(Dict);
+                        return _clientBus.C043(Dict);
                     case "C044":
-                        return _clientBuf.C044(Dict);
+                        return _clientBus.C044(Dict);
                     case "C047":
-                        return _clientBuf.C047(Dict);
+                        return _clientBus.C047(Dict);
                     case "C048":
-                        return _clientBuf.C048(Dict);
+                        return _clientBus.C048(Dict);
                     case "C049":
-                        return _clientBuf.C049(Dict);
+                        return _clientBus.C049(Dict);
                     default:
                         return null;
                 }
@@ -889,9 +889,9 @@ namespace Alritec.FTaxBase
 
                 TaxCardTool.SERVERURL = ServerURL;
 
-                if (null == _clientBuf)
+                if (null == _clientBus)
                 {
-                    _clientBuf = new ClientBus();
+                    _clientBus = new ClientBus();
                 }
 
                 WEBClient.Proxy = TaxBaseProxy.loadWebProxy();
